@@ -1,0 +1,26 @@
+using System;
+using System.Data;
+
+namespace CalbeRio.SystemModule
+{
+	/// <summary>
+	/// 计划任务类型的Business层接口。
+	/// </summary>
+	public partial interface ITask : IDbObject, IObject, IDisposable
+	{
+		/// <summary>
+		/// 开始对条目组执行生成操作。
+		/// </summary>
+		void StartExecute();
+		
+		/// <summary>
+		/// 开始对条目组执行生成操作。
+		/// </summary>
+		void StartExecute( DataRow task );
+
+		/// <summary>
+		/// 看看现在是否正在有生成任务操作
+		/// </summary>
+		bool IsRunning();
+	}
+}

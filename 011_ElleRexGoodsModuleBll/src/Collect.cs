@@ -1,0 +1,316 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Web;
+
+using CalbeRio;
+using ElleRex.GoodsModule.Dal;
+
+namespace ElleRex.GoodsModule.Bll
+{
+    /// <summary>
+    /// 收藏
+    /// </summary>
+    public class Collect : DbObjectBase, ICollect
+	{
+        /// <param name="instanceID">实例ID</param>
+        /// <param name="lang">语言ID</param>
+        /// <param name="checkRight">是否检查权限</param>
+        /// <param name="database">明确使用哪个数据库定义</param>
+        public Collect(int instanceID, string lang, bool checkRight, string database) : base(instanceID, lang, checkRight, database)
+        {
+        }
+
+        /// <summary>
+        /// 执行WebService，根据参数确定执行方法
+        /// </summary>
+        /// <param name="context">HttpContext</param>
+        /// <returns>执行结果，无对应结果的方法执行后返回null；Exception</returns>
+        public override object ExecuteService(HttpContext context)
+        {
+            #region 方法分发
+
+            object rst = null;
+            string operation = context.Request.QueryString["Operation"];
+
+            if (operation == "Add")
+            {
+                Dictionary<string, object> newItem = new Dictionary<string, object>();
+
+                string value = null;
+
+                value = context.Request.Form["GoodsID"];
+                if (value != null) newItem[FC.GoodsModule.Collect.GoodsID] = value;
+
+                value = context.Request.Form["GoodsPageID"];
+                if (value != null) newItem[FC.GoodsModule.Collect.GoodsPageID] = value;
+
+                value = context.Request.Form["GoodsName"];
+                if (value != null) newItem[FC.GoodsModule.Collect.GoodsName] = value;
+
+                value = context.Request.Form["SpecID"];
+                if (value != null) newItem[FC.GoodsModule.Collect.SpecID] = value;
+
+                value = context.Request.Form["Thumbnail"];
+                if (value != null) newItem[FC.GoodsModule.Collect.Thumbnail] = value;
+
+                value = context.Request.Form["UserID"];
+                if (value != null) newItem[FC.GoodsModule.Collect.UserID] = value;
+
+                value = context.Request.Form["UserName"];
+                if (value != null) newItem[FC.GoodsModule.Collect.UserName] = value;
+
+                value = context.Request.Form["CreateTime"];
+                if (value != null) newItem[FC.GoodsModule.Collect.CreateTime] = value;
+
+                rst = Add(newItem);
+            }
+            else if (operation == "Modify")
+            {
+                int id = Convert.ToInt32(context.Request.QueryString["ID"]);
+                Dictionary<string, object> changes = new Dictionary<string, object>();
+
+                string value = null;
+
+                value = context.Request.Form["GoodsID"];
+                if (value != null) changes[FC.GoodsModule.Collect.GoodsID] = value;
+
+                value = context.Request.Form["GoodsPageID"];
+                if (value != null) changes[FC.GoodsModule.Collect.GoodsPageID] = value;
+
+                value = context.Request.Form["GoodsName"];
+                if (value != null) changes[FC.GoodsModule.Collect.GoodsName] = value;
+
+                value = context.Request.Form["SpecID"];
+                if (value != null) changes[FC.GoodsModule.Collect.SpecID] = value;
+
+                value = context.Request.Form["Thumbnail"];
+                if (value != null) changes[FC.GoodsModule.Collect.Thumbnail] = value;
+
+                value = context.Request.Form["UserID"];
+                if (value != null) changes[FC.GoodsModule.Collect.UserID] = value;
+
+                value = context.Request.Form["UserName"];
+                if (value != null) changes[FC.GoodsModule.Collect.UserName] = value;
+
+                value = context.Request.Form["CreateTime"];
+                if (value != null) changes[FC.GoodsModule.Collect.CreateTime] = value;
+
+                Modify(id, changes);
+            }
+			else if(operation == "Delete")
+			{
+				int id = Convert.ToInt32(context.Request.QueryString["ID"]);
+
+				Delete(id);
+			}
+			else if(operation == "List")
+			{
+				string value = null;
+
+				int page = -1;
+                value = context.Request.QueryString["Page"];
+                if (value != null) page = Convert.ToInt32(value);
+
+				int pageSize = -1;
+				value = context.Request.QueryString["PageSize"];
+				if (value != null) pageSize = Convert.ToInt32(value);
+
+				string condition = context.Request.QueryString["Condition"];
+				string sort = context.Request.QueryString["Sort"];
+
+				rst = List(page, pageSize, condition, sort);
+			}
+			else throw new Exception("lang_header_param");
+
+            #endregion
+
+            return rst;
+        }
+
+        /// <summary>
+        /// 通过Guid获取实例内部ID
+        /// </summary>
+        /// <param name="guid">Guid</param>
+        /// <returns>实例内部ID</returns>
+        public int GetInnerIDFromGuid(Guid guid)
+        {
+            return Dal.GetInnerIDFromGuid(guid);
+        }
+
+        /// <summary>
+        /// 根据实例内部ID或记录ID获取记录全局ID
+        /// </summary>
+        /// <param name="id">实例内部ID或记录ID</param>
+        /// <returns>记录全局ID</returns>
+        public Guid GetGuidFromInnerID(object id)
+        {
+            return Dal.GetGuidFromInnerID(id);
+        }
+
+        /// <summary>
+        /// 获取记录
+        /// </summary>
+        /// <param name="id">实例内部ID或记录Guid</param>
+        /// <returns>记录(Dictionary<字段名，字段值>)</returns>
+        public Dictionary<string, object> Get(object id)
+        {
+            Guid guid;
+
+            if(CheckRight)
+            {
+                if(id is Guid) guid = (Guid)id;
+                else guid = Dal.GetGuidFromInnerID(id);
+
+                ValidateRight(RightOperation.Get, guid);
+            }
+
+            return Dal.Get(id);
+        }
+
+        /// <summary>
+        /// 添加记录
+        /// </summary>
+        /// <param name="item">要添加的记录(Dictionary<字段名，字段值>)</param>
+        /// <returns>新记录全局ID</returns>
+        public Guid Add(Dictionary<string, object> item)
+        {
+            if(CheckRight)
+            {
+                ValidateRight(RightOperation.Add, Guid.Empty);
+            }
+
+            #region 主键处理
+
+            if (item.ContainsKey(FC.GoodsModule.Collect.ID) && item[FC.GoodsModule.Collect.ID].ToString() != string.Empty)
+            {
+                if (!(item[FC.GoodsModule.Collect.ID] is Guid)) item[FC.GoodsModule.Collect.ID] = new Guid(item[FC.GoodsModule.Collect.ID].ToString());
+            }
+            else item[FC.GoodsModule.Collect.ID] = Guid.NewGuid();
+
+            #endregion
+
+            #region 清空无效的GUID，使用DBNull
+
+            if (item.ContainsKey(FC.GoodsModule.Collect.GoodsID))
+            {
+                string guidStr = item[FC.GoodsModule.Collect.GoodsID].ToString();
+                if (guidStr == string.Empty || guidStr == Guid.Empty.ToString()) item[FC.GoodsModule.Collect.GoodsID] = DBNull.Value;
+                else item[FC.GoodsModule.Collect.GoodsID] = new Guid(guidStr);
+            }
+
+            if (item.ContainsKey(FC.GoodsModule.Collect.SpecID))
+            {
+                string guidStr = item[FC.GoodsModule.Collect.SpecID].ToString();
+                if (guidStr == string.Empty || guidStr == Guid.Empty.ToString()) item[FC.GoodsModule.Collect.SpecID] = DBNull.Value;
+                else item[FC.GoodsModule.Collect.SpecID] = new Guid(guidStr);
+            }
+
+            if (item.ContainsKey(FC.GoodsModule.Collect.UserID))
+            {
+                string guidStr = item[FC.GoodsModule.Collect.UserID].ToString();
+                if (guidStr == string.Empty || guidStr == Guid.Empty.ToString()) item[FC.GoodsModule.Collect.UserID] = DBNull.Value;
+                else item[FC.GoodsModule.Collect.UserID] = new Guid(guidStr);
+            }
+
+            #endregion
+
+            item[FC.GoodsModule.Collect.CreateTime] = DateTime.Now;
+
+            Dal.Add(item);
+
+            return (Guid)item[FC.GoodsModule.Collect.ID];
+        }
+
+        /// <summary>
+        /// 修改记录
+        /// </summary>
+        /// <param name="id">实例内部ID</param>
+        /// <param name="changes">要修改的记录(Dictionary<字段名，修改后字段值>)</param>
+        public void Modify(int id, Dictionary<string, object> changes)
+        {
+            if(CheckRight)
+            {
+                Guid guid = Dal.GetGuidFromInnerID(id);
+
+                ValidateRight(RightOperation.Modify, guid);
+            }
+
+            #region 清空无效的GUID，使用DBNull
+
+            if (changes.ContainsKey(FC.GoodsModule.Collect.GoodsID))
+            {
+                string guidStr = changes[FC.GoodsModule.Collect.GoodsID].ToString();
+                if (guidStr == string.Empty || guidStr == Guid.Empty.ToString()) changes[FC.GoodsModule.Collect.GoodsID] = DBNull.Value;
+                else changes[FC.GoodsModule.Collect.GoodsID] = new Guid(guidStr);
+            }
+
+            if (changes.ContainsKey(FC.GoodsModule.Collect.SpecID))
+            {
+                string guidStr = changes[FC.GoodsModule.Collect.SpecID].ToString();
+                if (guidStr == string.Empty || guidStr == Guid.Empty.ToString()) changes[FC.GoodsModule.Collect.SpecID] = DBNull.Value;
+                else changes[FC.GoodsModule.Collect.SpecID] = new Guid(guidStr);
+            }
+
+            #endregion
+
+            Dal.Modify(id, changes);
+        }
+
+        /// <summary>
+        /// 删除记录
+        /// </summary>
+        /// <param name="id">实例内部ID</param>
+        public void Delete(int id)
+        {
+            if(CheckRight)
+            {
+                Guid guid = Dal.GetGuidFromInnerID(id);
+
+                ValidateRight(RightOperation.Delete, guid);
+            }
+
+            Dal.Delete(id);
+        }
+
+        /// <summary>
+        /// 列出记录
+        /// </summary>
+        /// <param name="page">页码，小于1时系统返回全部满足条件的记录</param>
+        /// <param name="pageSize">每页记录数</param>
+        /// <param name="condition">查询条件，不包含where关键字，如：ID='abc123'</param>
+        /// <param name="sort">排序条件，不包含order by关键字，如：Name asc</param>
+        /// <returns>记录(DataTable)</returns>
+        public DataTable List(int page, int pageSize, string condition, string sort)
+        {
+            if (CheckRight)
+            {
+                ValidateRight(RightOperation.List, Guid.Empty);
+            }
+
+            return Dal.List(page, pageSize, condition, sort);
+        }
+
+		/// <summary>
+		/// 统计实例内记录个数
+		/// </summary>
+		/// <param name="condition">条件</param>
+		/// <returns>记录个数</returns>
+		public int GetRecordCount(string condition)
+		{
+			return Dal.GetRecordCount(condition);
+		}
+
+        #region 引用
+
+        private ICollect Dal
+        {
+            get
+            {
+                return (ICollect)DalBase;
+            }
+        }
+
+        #endregion
+    }
+}

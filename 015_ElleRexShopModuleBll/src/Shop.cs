@@ -1,0 +1,347 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Web;
+using System.Security.Cryptography;
+using CalbeRio;
+using CalbeRio.SystemModule.Interface;
+using ElleRex.ShopModule.Interface;
+using ElleRex.ShopModule.Dal;
+
+namespace ElleRex.ShopModule.Bll
+{
+    public class Shop : DbObjectBase, IShop
+    {
+        #region Constructors and Destructors
+        public Shop(int instanceID, string lang, bool checkRight, string database)
+            : base(instanceID, lang, checkRight, database)
+        {
+        }
+        #endregion
+
+        #region Method
+        public override object ExecuteService(HttpContext context)
+        {
+            object result = null;
+
+            string operation = context.Request.QueryString["Operation"];
+
+            if (operation == "Add")
+            {
+                Dictionary<string, object> item = new Dictionary<string, object>();
+
+                string formValue = null;
+
+                formValue = context.Request.Form["ID"];
+                if (formValue != null) item["P1758_1_2"] = formValue;
+                
+                formValue = context.Request.Form["No"];
+                if (formValue != null) item["P1758_1_20"] = formValue;
+                
+                formValue = context.Request.Form["Name"];
+                if (formValue != null) item["P1758_1_4"] = formValue;
+                
+                formValue = context.Request.Form["Phone"];
+                if (formValue != null) item["P1758_1_5"] = formValue;
+                
+                formValue = context.Request.Form["Mobile"];
+                if (formValue != null) item["P1758_1_6"] = formValue;
+                
+                formValue = context.Request.Form["RegionID"];
+                if (formValue != null) item["P1758_1_7"] = formValue;
+                
+                formValue = context.Request.Form["Address"];
+                if (formValue != null) item["P1758_1_8"] = formValue;
+                
+                formValue = context.Request.Form["Zip"];
+                if (formValue != null) item["P1758_1_9"] = formValue;
+                
+                formValue = context.Request.Form["OpeningDate"];
+                if (formValue != null) item["P1758_1_19"] = formValue;
+                
+                formValue = context.Request.Form["Description"];
+                if (formValue != null) item["P1758_1_10"] = formValue;
+                
+                result = Add(item);
+            }
+            else if (operation == "Modify")
+            {
+                int id = Convert.ToInt32(context.Request.QueryString["ID"]);
+
+                Dictionary<string, object> changes = new Dictionary<string, object>();
+
+                string formValue = null;
+
+                formValue = context.Request.Form["ID"];
+                if (formValue != null) changes["P1758_1_2"] = formValue;
+                
+                formValue = context.Request.Form["No"];
+                if (formValue != null) changes["P1758_1_20"] = formValue;
+                
+                formValue = context.Request.Form["Name"];
+                if (formValue != null) changes["P1758_1_4"] = formValue;
+                
+                formValue = context.Request.Form["Phone"];
+                if (formValue != null) changes["P1758_1_5"] = formValue;
+                
+                formValue = context.Request.Form["Mobile"];
+                if (formValue != null) changes["P1758_1_6"] = formValue;
+                
+                formValue = context.Request.Form["RegionID"];
+                if (formValue != null) changes["P1758_1_7"] = formValue;
+                
+                formValue = context.Request.Form["Address"];
+                if (formValue != null) changes["P1758_1_8"] = formValue;
+                
+                formValue = context.Request.Form["Zip"];
+                if (formValue != null) changes["P1758_1_9"] = formValue;
+                
+                formValue = context.Request.Form["OpeningDate"];
+                if (formValue != null) changes["P1758_1_19"] = formValue;
+                
+                formValue = context.Request.Form["Description"];
+                if (formValue != null) changes["P1758_1_10"] = formValue;
+
+                Modify(id, changes);
+            }
+            else if (operation == "Recycle")
+            {
+                string IDString = context.Request.QueryString["ID"];
+                string[] IDs = IDString.Split('|');
+                for (int i =0 ; i < IDs.Length; i++)
+                {
+                     if (string.IsNullOrEmpty(IDs[i])) continue;
+                     Recycle(Convert.ToInt32(IDs[i]));
+
+                }
+            }
+            else if (operation == "Recover")
+            {
+                string IDString = context.Request.QueryString["ID"];
+                string[] IDs = IDString.Split('|');
+                for (int i =0 ; i < IDs.Length; i++)
+                {
+                     if (string.IsNullOrEmpty(IDs[i])) continue;
+                     Recover(Convert.ToInt32(IDs[i]));
+
+                }
+            }
+            else if (operation == "Delete")
+            {
+                string IDString = context.Request.QueryString["ID"];
+                string[] IDs = IDString.Split('|');
+                for (int i =0 ; i < IDs.Length; i++)
+                {
+                    if (string.IsNullOrEmpty(IDs[i])) continue;
+                    if (i > 0)
+                        {
+                           this.Dal.EndWork();
+                           this.Dal.BeginWork(this.InstanceID, this.Lang, this.CheckRight, string.Empty);
+                        }
+                    Delete(Convert.ToInt32(IDs[i]));
+                }
+            }
+            else if (operation == "List")
+            {
+                string formValue = null;
+                
+                int page = -1;
+                formValue = context.Request.QueryString["Page"];
+                if (formValue != null) page = Convert.ToInt32(formValue);
+                
+                int pageSize = -1;
+                formValue = context.Request.QueryString["PageSize"];
+                if (formValue != null) pageSize = Convert.ToInt32(formValue);
+                
+                string condition = context.Request.QueryString["Condition"];
+                string sort = context.Request.QueryString["Sort"];
+                             
+                result = List(page, pageSize, condition, sort);
+            }
+            else if (operation == "GetInnerIDFromGuid")
+            {
+                Guid guid = new Guid(context.Request.QueryString["ID"]);
+                result = GetInnerIDFromGuid(guid);
+            }
+            else if (operation == "GetGuidFromInnerID")
+            {
+                int id = Convert.ToInt32(context.Request.QueryString["ID"]);
+                result = GetGuidFromInnerID(id);
+            }
+            else
+            {
+                throw new Exception("lang_header_param");
+            }
+                        
+            return result;
+        }
+        
+        public int GetInnerIDFromGuid(Guid guid)
+        {
+            return this.Dal.GetInnerIDFromGuid(guid);
+        }
+        public Guid GetGuidFromInnerID(object id)
+        {
+            return this.Dal.GetGuidFromInnerID(id);
+        }
+        public Dictionary<string, object> Get(object id)
+        {
+            if (this.CheckRight)
+            {
+                Guid guid = id is Guid? (Guid)id: this.Dal.GetGuidFromInnerID(id);
+                this.ValidateRight("Get", guid);
+            }
+            return this.Dal.Get(id);
+        }
+
+        public Guid Add(Dictionary<string, object> item)
+        {
+            if (this.CheckRight)
+            {
+                this.ValidateRight("Add", Guid.Empty);
+            }
+
+            if (!item.ContainsKey("P1758_1_2") || item["P1758_1_2"].ToString() == string.Empty)
+                item["P1758_1_2"] = Guid.NewGuid();
+            else if (!(item["P1758_1_2"] is Guid))
+                item["P1758_1_2"] = new Guid(item["P1758_1_2"].ToString());
+            
+
+            if (item.ContainsKey("P1758_1_7"))
+            {
+                string formValue = item["P1758_1_7"].ToString();
+                if (formValue == string.Empty || formValue == Guid.Empty.ToString())
+                    item["P1758_1_7"] = DBNull.Value;
+                else
+                    item["P1758_1_7"] = new Guid(formValue);
+            }
+            
+            if (item.ContainsKey("P1758_1_19"))
+            {
+                if (string.IsNullOrEmpty(Convert.ToString(item["P1758_1_19"]))) item["P1758_1_19"] = DBNull.Value;
+            }
+            
+            
+
+            Dictionary<string, string> user = base.Manager.User;
+            if (user != null)
+            {
+                item["P1758_1_12"] = user["Name"];
+                item["P1758_1_14"] = new Guid(user["ID"]);
+            }
+            
+            if (item.ContainsKey("P1758_1_16"))
+                item["P1758_1_16"] = Convert.ToDateTime(item["P1758_1_16"]);
+            else
+                item["P1758_1_16"] = DateTime.Now;
+            item["P1758_1_17"] = DateTime.Now;
+            
+                this.Dal.Add(item);
+
+            return (Guid)item["P1758_1_2"];
+        }
+
+        public void Modify(int id, Dictionary<string, object> changes)
+        {
+            if (this.CheckRight)
+            {
+                Guid guid = this.Dal.GetGuidFromInnerID(id);
+                this.ValidateRight("Modify", guid);
+            }
+
+            if (changes.ContainsKey("P1758_1_2") && !(changes["P1758_1_2"] is Guid))
+                changes["P1758_1_2"] = new Guid(changes["P1758_1_2"].ToString());
+            
+
+            if (changes.ContainsKey("P1758_1_7"))
+            {
+                string formValue = changes["P1758_1_7"].ToString();
+                if (formValue == string.Empty || formValue == Guid.Empty.ToString())
+                    changes["P1758_1_7"] = DBNull.Value;
+                else
+                    changes["P1758_1_7"] = new Guid(formValue);
+            }
+            
+            if (changes.ContainsKey("P1758_1_19"))
+            {
+                if (string.IsNullOrEmpty(Convert.ToString(changes["P1758_1_19"]))) changes["P1758_1_19"] = DBNull.Value;
+            }
+            
+            
+
+            Dictionary<string, string> user = base.Manager.User;
+            if (user != null)
+            {
+                changes["P1758_1_13"] = user["Name"];
+                changes["P1758_1_15"] = new Guid(user["ID"]);
+            }
+            
+            if (changes.ContainsKey("P1758_1_17"))
+                changes["P1758_1_17"] = Convert.ToDateTime(changes["P1758_1_17"]);
+            
+            this.Dal.Modify(id, changes);
+        }
+
+        public void Recycle(int id)
+        {
+            if (this.CheckRight)
+            {
+                Guid guid = this.Dal.GetGuidFromInnerID(id);
+                this.ValidateRight("Recycle", guid);
+            }
+            
+            Dictionary<string, object> changes = new Dictionary<string, object>();
+            changes["P1758_1_18"] = true;
+            this.Dal.Modify(id, changes);
+            
+        }
+
+        public void Recover(int id)
+        {
+            if (this.CheckRight)
+            {
+                Guid guid = this.Dal.GetGuidFromInnerID(id);
+                this.ValidateRight("Recover", guid);
+            }
+            
+            Dictionary<string, object> changes = new Dictionary<string, object>();
+            changes["P1758_1_18"] = false;
+            this.Dal.Modify(id, changes);
+            
+        }
+
+        public void Delete(int id)
+        {
+            if (this.CheckRight)
+            {
+                Guid guid = this.Dal.GetGuidFromInnerID(id);
+                this.ValidateRight("Delete", guid);
+            }
+         
+            this.Dal.Delete(id);
+        }
+
+        public DataTable List(int page, int pageSize, string condition, string sort)
+        {
+            if (this.CheckRight)
+            {
+                this.ValidateRight("List", Guid.Empty);
+            }
+         
+            return this.Dal.List(page, pageSize, condition, sort);
+        }
+
+        public int GetRecordCount(string condition)
+        {
+            return this.Dal.GetRecordCount(condition);
+        } 
+        #endregion
+
+        #region Private Properties
+        private ElleRex.ShopModule.Dal.IShop Dal
+        {
+            get { return (ElleRex.ShopModule.Dal.IShop)this.DalBase; }
+        }
+        #endregion
+    }
+}
