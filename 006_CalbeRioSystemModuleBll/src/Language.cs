@@ -5,8 +5,6 @@ using System.Data;
 using System.Web;
 
 using CalbeRio;
-using CalbeRio.Manage;
-using CalbeRio.Web;
 using CalbeRio.SystemModule.Dal;
 using CalbeRio.SystemModule.Bll;
 using CalbeRio.SystemModule.Module;

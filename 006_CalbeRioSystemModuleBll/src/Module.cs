@@ -580,11 +580,7 @@ namespace CalbeRio.SystemModule.Bll
 
                 string p = Path.GetDirectoryName(f);
                 string ns = p.Substring(modulePath.Length);
-                int moduleID = 0;
-                foreach (char c in ns)
-                {
-                    moduleID += c;
-                }
+                int moduleID = Convert.ToInt32(xmlDoc.DocumentElement.GetAttribute("Number"));
 
                 // 生成js和cs
                 js.Remove(0, js.Length);
@@ -1244,14 +1240,11 @@ namespace CalbeRio.SystemModule.Bll
 
                     Guid moduleID = Guid.Empty;
                     int moduleInnerID = 0;
-                    foreach (char c in ns)
-                    {
-                        moduleInnerID += c;
-                    }
 
                     using (XmlReader reader = XmlReader.Create(moduleConfigPath, readerSettings))
                     {
                         reader.MoveToContent();
+                        moduleInnerID = Convert.ToInt32(reader.GetAttribute("Number"));
                         while (reader.Read())
                         {
                             if (reader.IsStartElement())
@@ -2726,12 +2719,8 @@ namespace CalbeRio.SystemModule.Bll
                         {
                             continue;
                         }
-                        int moduleInnerID = 0;
-                        foreach (char c in moduleNamespace)
-                        {
-                            moduleInnerID += c;
-                        }
                         xmlDoc.Load(moduleConfigPath);
+                        int moduleInnerID = Convert.ToInt32(xmlDoc.DocumentElement.GetAttribute("Number"));
 
                         string match = null;
                         if (condition != null)

@@ -406,7 +406,7 @@ namespace CalbeRio.SystemModule.Bll
                 {
                     instanceConfig.GetBasicSettings();
                 }
-                string folder = Manager.GetDataPath(base.InstanceID) + "player/";
+                string folder = Manager.GetDataPath(base.InstanceID, null) + "player/";
                 Manager.MakeSureFolderExist(this.Manager.MapPath(folder));
                 bool uploadFileNameBySystem = Convert.ToBoolean(request.QueryString["UploadFileNameBySystem"]);
                 if (uploadFileNameBySystem)
@@ -483,10 +483,10 @@ namespace CalbeRio.SystemModule.Bll
             code = code.Replace("{#ID#}", innerID);
             code = code.Replace("{#File#}", file);
             code = code.Replace("{#WebPath#}", this.Manager.GetWebPath());
-            code = code.Replace("{#DataPath#}", this.Manager.GetDataPath());
+            code = code.Replace("{#DataPath#}", this.Manager.GetDataPath(null, null));
             code = code.Replace("{#CachePath#}", this.Manager.GetCachePath());
             code = code.Replace("{#CommonPath#}", this.Manager.GetCommonPath());
-            code = code.Replace("{#ModulePath#}", this.Manager.GetModulePath());
+            code = code.Replace("{#ModulePath#}", this.Manager.GetModulePath(null));
 
             code = Regex.Replace(code, "(/\\*(.|\\s)*?\\*/)|((?<!(:|(%3A)))//.*)", "");   //去掉注释
             code = Regex.Replace(code, "\\s{2,}", " ");     //把两次以上的空白转换成1个空格

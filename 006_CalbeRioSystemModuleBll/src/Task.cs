@@ -126,6 +126,74 @@ namespace CalbeRio.SystemModule.Bll
             get { return (CalbeRio.SystemModule.Dal.ITask)this.DalBase; }
         }
 
+        private static System.Threading.Timer _timer;
+        private static bool _running;
+
+        /// <summary>
+        /// 开始计划：每10秒执行到期的任务
+        /// </summary>
+        public void StartExecute()
+        {
+            lock (typeof(Task))
+            {
+                if (_timer != null)
+                {
+                    return;
+                }
+                IManager manager = this.Manager;
+                _timer = new System.Threading.Timer(delegate(object state)
+                {
+                    using (ITask task = (ITask)manager.CreateObject("Task", 0, null, false))
+                    {
+                        foreach (DataRow row in task.List(-1, -1, "P1810_50_429<=#" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#", null).Rows)
+                        {
+                            task.StartExecute(row);
+                        }
+                    }
+                }, null, 0, 10000);
+            }
+        }
+
+        /// <summary>
+        /// 执行任务：在任务的实例上创建对象并调用操作；一次性的任务随后删除，其它按频率推后
+        /// </summary>
+        public void StartExecute(DataRow task)
+        {
+            _running = true;
+            try
+            {
+                DataRow instance = this.Manager.Instances.Select("P1810_3_55='" + task["P1810_50_424"] + "'")[0];
+                using (CalbeRio.IObject obj = this.Manager.CreateObject(task["P1810_50_425"].ToString(), (int)instance["P1810_3_56"], task["P1810_50_426"].ToString(), false))
+                {
+                    obj.GetType().GetMethod(task["P1810_50_427"].ToString(), System.Type.EmptyTypes).Invoke(obj, null);
+                }
+            }
+            finally
+            {
+                _running = false;
+                DateTime start = Convert.ToDateTime(task["P1810_50_429"]);
+                string every = task["P1810_50_428"].ToString();
+                if (every == "Hour" || every == "Day" || every == "Week" || every == "Month")
+                {
+                    Dictionary<string, object> changes = new Dictionary<string, object>();
+                    changes["P1810_50_429"] = every == "Hour" ? start.AddHours(1) : every == "Day" ? start.AddDays(1) : every == "Week" ? start.AddDays(7) : start.AddMonths(1);
+                    this.Modify((int)task["P1810_50_422"], changes);
+                }
+                else
+                {
+                    this.Delete((int)task["P1810_50_422"]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 是否正在执行任务
+        /// </summary>
+        public bool IsRunning()
+        {
+            return _running;
+        }
+
 
         #endregion
 

@@ -263,7 +263,7 @@ namespace CalbeRio.SystemModule.OleDb
         /// <summary>
         /// 栏目目录
         /// </summary>
-        public class Menu : OleDbBase, IMenu
+        public class Menu : OleDbBase, Dal.Channel.IMenu
         {
             #region IDataOperation<Guid> 成员
 

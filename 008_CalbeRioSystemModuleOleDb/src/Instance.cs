@@ -119,10 +119,10 @@ namespace CalbeRio.SystemModule.OleDb {
 
                 connectionString = connectionString
                     .Replace("{#WebPath#}", Manager.MapPath(Manager.GetWebPath()))
-                    .Replace("{#DataPath#}", Manager.MapPath(Manager.GetDataPath(null)));
+                    .Replace("{#DataPath#}", Manager.MapPath(Manager.GetDataPath(null, null)));
             }
             else {
-                connectionString = Manager.GetConnectionString(0);
+                connectionString = Manager.GetConnectionString(0, null);
             }
 
             StringBuilder sbFields = new StringBuilder();
@@ -137,10 +137,10 @@ namespace CalbeRio.SystemModule.OleDb {
 
             //根据创建（，初始化）单例模块对象信息
             String ns = String.Empty;
-            using (Module.IModule module = (Module.IModule)Manager.CreateObject("Module")) {
+            using (IModule module = (IModule)Manager.CreateObject("Module", 0, Lang)) {
                 Dictionary<String, Object> dic = new Dictionary<String, Object>();
                 dic["P1810_5_110"] = item["P1810_3_57"];
-                DataTable dtModule = module.List(1, 1, dic);
+                DataTable dtModule = module.List(1, 1, dic, null);
 
                 ns = dtModule.Rows[0]["P1810_5_116"].ToString();
             }
@@ -176,7 +176,7 @@ namespace CalbeRio.SystemModule.OleDb {
             OleDbConnection con = null;
             OleDbCommand cmd = null;
             try {
-                con = new OleDbConnection(Manager.GetConnectionString(id));
+                con = new OleDbConnection(Manager.GetConnectionString(id, null));
                 con.Open();
 
                 cmd = new OleDbCommand();
@@ -425,7 +425,7 @@ namespace CalbeRio.SystemModule.OleDb {
                 using (Module.IObject objObjectManagement = (Module.IObject)Manager.CreateObject("Module.Object", 0, Lang, false)) {
                     Dictionary<String, Object> dic = new Dictionary<String, Object>();
                     dic["P1810_6_105"] = ns;
-                    dtblModuleObjectInfo = objObjectManagement.List(-1, -1, dic);
+                    dtblModuleObjectInfo = objObjectManagement.List(-1, -1, dic, null);
                 }
 
                 if (dtblModuleObjectInfo.Rows.Count == 0) return;
@@ -434,7 +434,7 @@ namespace CalbeRio.SystemModule.OleDb {
                 using (Module.Object.IProperty objPropertyManagement = (Module.Object.IProperty)Manager.CreateObject("Module.Object.Property", 0, Lang, false)) {
                     Dictionary<String, Object> dic = new Dictionary<String, Object>();
                     dic["P1810_7_76"] = ns;
-                    dtblAllProperty = objPropertyManagement.List(-1, -1, dic);
+                    dtblAllProperty = objPropertyManagement.List(-1, -1, dic, null);
                     dtblAllProperty.Columns.Add("RealTableName", typeof(String));
                 }
 

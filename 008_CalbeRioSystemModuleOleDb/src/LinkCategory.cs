@@ -8,7 +8,7 @@ using CalbeRio.SystemModule.Dal;
 
 namespace CalbeRio.SystemModule.OleDb
 {
-    public class LinkCategory : OleDbBase, ILinkCategory, IDalBase
+    public class LinkCategory : OleDbBase, Dal.ILinkCategory, IDalBase
     {
         /// <summary>
         /// 按全局编号获取内部编号

@@ -11,7 +11,7 @@ namespace CalbeRio.SystemModule.OleDb
     /// <summary>
     /// 系统模块 菜单分类数据操作接口_OleDb数据库实现
     /// </summary>       
-    public class MenuCategory : OleDbBase, IMenuCategory
+    public class MenuCategory : OleDbBase, Dal.IMenuCategory
     {
         /// <summary>
         /// 根据GUID获取数据库中的ID

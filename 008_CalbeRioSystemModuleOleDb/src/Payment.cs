@@ -7,7 +7,7 @@ using CalbeRio.SystemModule.Dal;
 
 namespace CalbeRio.SystemModule.OleDb
 {
-	public class Payment : CalbeRio.OleDbBase, IPayment
+	public class Payment : CalbeRio.OleDbBase, Dal.IPayment
 	{
 		/// <summary>
 		/// 根据全局ID获得内部ID

@@ -7,13 +7,13 @@ using CalbeRio.SystemModule.Dal;
 
 namespace CalbeRio.SystemModule.OleDb
 {
-    public class Utility : OleDbBase, IUtility
+    public class Utility : OleDbBase, Dal.IUtility
     {
         #region IUtility Member
 
         public void BackupDb(string name)
         {
-            string privdatapath = Manager.MapPath(Manager.GetDataPath());
+            string privdatapath = Manager.MapPath(Manager.GetDataPath(null, null));
 
             string path = GetBackupPath(privdatapath, name);
 
@@ -31,7 +31,7 @@ namespace CalbeRio.SystemModule.OleDb
 
         public void RestoreDb(string name)
         {
-            string privdatapath = Manager.MapPath(Manager.GetDataPath());
+            string privdatapath = Manager.MapPath(Manager.GetDataPath(null, null));
 
             string path = GetBackupPath(privdatapath, name);
 
@@ -72,10 +72,10 @@ namespace CalbeRio.SystemModule.OleDb
 
             object dbEngine = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
 
-            string old = Manager.MapPath(Manager.GetDataPath() + "system.config");
-            string tmp = Manager.MapPath(Manager.GetDataPath() + "temp.mdb");
+            string old = Manager.MapPath(Manager.GetDataPath(null, null) + "system.config");
+            string tmp = Manager.MapPath(Manager.GetDataPath(null, null) + "temp.mdb");
 
-            string connstr = Manager.GetConnectionString();
+            string connstr = Manager.GetConnectionString(0, null);
 
             // The target string is the same connection with the file name swapped, so it only
             // works while the connection string names "system.config"; Engine Type 5 writes the

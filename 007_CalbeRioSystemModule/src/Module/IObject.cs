@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+namespace CalbeRio.SystemModule.Module
+{
+	/// <summary>
+	/// 模块对象类型的Business层接口。
+	/// </summary>
+	public partial interface IObject : CalbeRio.IObject, IDisposable
+	{
+		Dictionary<string, object> Get(string ns, int id);
+
+		Guid Add(string ns, Dictionary<string, object> item);
+
+		void Modify(string ns, int id, Dictionary<string, object> changes);
+
+		void Delete(string ns, int id);
+
+		void Move(string ns, int from, int to);
+
+		DataTable List(int page, int pageSize, Dictionary<string, object> condition, Dictionary<string, string> sort);
+
+		DataTable List(int page, int pageSize, string condition, string sort);
+
+		int GetRecordCount(Dictionary<string, object> condition);
+
+		int GetRecordCount(string condition);
+	}
+}

@@ -1,0 +1,117 @@
+<%@ Page Language="C#" EnableSessionState="True" ValidateRequest="false" %>
+<%@ Import Namespace="System.Collections.Generic" %>
+<%@ Import Namespace="System.Data" %>
+<%@ Import Namespace="System.IO" %>
+<%@ Import Namespace="System.Web.Script.Serialization" %>
+<%@ Import Namespace="CalbeRio" %>
+<script runat="server">
+    // 前端控制器：Action=Service调用对象的服务，Action=Upload上传文件；结果以JSON返回
+    protected override void OnLoad(EventArgs e)
+    {
+        IManager manager = (IManager)Application["Manager"];
+        object result = null;
+        try
+        {
+            string action = Request.QueryString["Action"];
+            string lang = Request.QueryString["Lang"];
+            if (String.IsNullOrEmpty(lang))
+            {
+                lang = manager.Languages.Rows[0]["P1810_4_65"].ToString();
+            }
+            int instanceID = Convert.ToInt32(Request.QueryString["InstanceID"]);
+            if (action == "Service")
+            {
+                using (IObject obj = manager.CreateObject(Request.QueryString["Object"], instanceID, lang, true))
+                {
+                    result = obj.ExecuteService(Context);
+                }
+            }
+            else if (action == "Upload")
+            {
+                List<string> files = new List<string>();
+                using (IObject obj = manager.CreateObject(Request.QueryString["Object"], instanceID, lang, true))
+                {
+                    foreach (string field in Request.Files)
+                    {
+                        HttpPostedFile file = Request.Files[field];
+                        string name = Path.GetFileName(file.FileName);
+                        obj.AliUpload(field, ref name, false);
+                        manager.MakeSureFolderExist(Path.GetDirectoryName(manager.MapPath(name)));
+                        file.SaveAs(manager.MapPath(name));
+                        obj.AliUpload(field, ref name, true);
+                        files.Add(name);
+                    }
+                }
+                result = files.Count == 1 ? (object)files[0] : files;
+            }
+            else
+            {
+                throw new Exception("lang_header_param");
+            }
+        }
+        catch (Exception ex)
+        {
+            while ((ex is System.Reflection.TargetInvocationException || ex is HttpUnhandledException) && ex.InnerException != null)
+            {
+                ex = ex.InnerException;
+            }
+            Response.StatusCode = 500;
+            result = new Dictionary<string, object> { { "Error", ex.Message } };
+        }
+        Response.ContentType = "application/json";
+        Response.Write(new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Serialize(ToJson(result)));
+        Response.End();
+    }
+
+    // DataTable变成行对象的数组，DBNull变成null，Guid和时间变成字符串
+    private static object ToJson(object value)
+    {
+        if (value == null || value is DBNull)
+        {
+            return null;
+        }
+        if (value is Guid)
+        {
+            return value.ToString();
+        }
+        if (value is DateTime)
+        {
+            return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
+        }
+        DataTable table = value as DataTable;
+        if (table != null)
+        {
+            List<object> rows = new List<object>();
+            foreach (DataRow row in table.Rows)
+            {
+                Dictionary<string, object> item = new Dictionary<string, object>();
+                foreach (DataColumn column in table.Columns)
+                {
+                    item[column.ColumnName] = ToJson(row[column]);
+                }
+                rows.Add(item);
+            }
+            return rows;
+        }
+        System.Collections.IDictionary dictionary = value as System.Collections.IDictionary;
+        if (dictionary != null)
+        {
+            Dictionary<string, object> item = new Dictionary<string, object>();
+            foreach (System.Collections.DictionaryEntry entry in dictionary)
+            {
+                item[entry.Key.ToString()] = ToJson(entry.Value);
+            }
+            return item;
+        }
+        if (value is System.Collections.IEnumerable && !(value is string))
+        {
+            List<object> items = new List<object>();
+            foreach (object item in (System.Collections.IEnumerable)value)
+            {
+                items.Add(ToJson(item));
+            }
+            return items;
+        }
+        return value;
+    }
+</script>
