@@ -27,6 +27,7 @@ namespace CalbeRio.Tests
         {
             Root = Path.Combine(Path.GetTempPath(), "calberio-" + Guid.NewGuid().ToString("N"));
             Copy(Path.Combine(Repo, "web"), Root);
+            foreach (string f in Directory.GetFiles(Path.Combine(Root, "data"), "*", SearchOption.AllDirectories)) File.Delete(f);
             Port = FreePort();
             var info = new ProcessStartInfo("bash", "\"" + Path.Combine(Repo, "start.sh") + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
             info.EnvironmentVariables["WEB_ROOT"] = Root;
@@ -43,8 +44,14 @@ namespace CalbeRio.Tests
         /// <summary>The administrator's login, as README gives it.</summary>
         public void Login(string name = "admin", string password = "admin888")
         {
-            _cookies = new CookieContainer();
+            Logout();
             Call(0, "Admin", "Login", null, "Name=" + name + "&Password=" + password + "&Minutes=60");
+        }
+
+        /// <summary>Forgets the session, as a new browser would.</summary>
+        public void Logout()
+        {
+            _cookies = new CookieContainer();
         }
 
         /// <summary>Calls a job; throws JobException on a status 500 answer.</summary>
