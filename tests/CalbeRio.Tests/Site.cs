@@ -37,6 +37,7 @@ namespace CalbeRio.Tests
             for (int i = 0; ; i++)
             {
                 try { Get("calberio.aspx?Action=Service&InstanceID=0&Object=Language&Operation=List"); break; }
+                catch (JobException) { break; }
                 catch (Exception) { if (i > 120) throw; System.Threading.Thread.Sleep(1000); }
             }
         }
@@ -58,7 +59,8 @@ namespace CalbeRio.Tests
         public object Call(int instanceID, string obj, string operation, string query = null, string form = null)
         {
             string url = "calberio.aspx?Action=Service&InstanceID=" + instanceID + "&Object=" + obj + "&Operation=" + operation + (query == null ? "" : "&" + query);
-            return new JavaScriptSerializer().DeserializeObject(Send(url, form, null, null));
+            string text = Send(url, form, null, null);
+            return text == "null" ? null : new JavaScriptSerializer().DeserializeObject(text);
         }
 
         /// <summary>The rows of a List answer.</summary>
