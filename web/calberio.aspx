@@ -10,6 +10,10 @@
     {
         IManager manager = (IManager)Application["Manager"];
         object result = null;
+        if (Request.Url.Query.StartsWith("?/"))
+        {
+            Rewrite(manager, HttpUtility.UrlDecode(Request.Url.Query.Substring(1)));
+        }
         try
         {
             string action = Request.QueryString["Action"];
@@ -60,6 +64,33 @@
         }
         Response.ContentType = "application/json";
         Response.Write(new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Serialize(ToJson(result)));
+        Response.End();
+    }
+
+    // calberio.aspx?/<路径>：按重写规则调用实例对象的操作，或转到规则的目标地址
+    private void Rewrite(IManager manager, string path)
+    {
+        foreach (DataRow rule in ((Manager)manager).Rewrites.Rows)
+        {
+            System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(path, rule["P1810_45_376"].ToString(), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            if (!match.Success)
+            {
+                continue;
+            }
+            string query = path.IndexOf('?') == -1 ? "" : "&" + path.Substring(path.IndexOf('?') + 1);
+            if (!String.IsNullOrEmpty(rule["P1810_45_379"].ToString()))
+            {
+                DataRow[] instances = manager.Instances.Select("P1810_3_55='" + rule["P1810_45_378"] + "'");
+                Server.Transfer("calberio.aspx?Action=Service&InstanceID=" + (instances.Length == 0 ? 0 : instances[0]["P1810_3_56"]) + "&Object=" + rule["P1810_45_379"] + "&Operation=" + rule["P1810_45_450"] + "&Lang=" + rule["P1810_45_451"] + query, true);
+            }
+            string target = System.Text.RegularExpressions.Regex.Replace(path, rule["P1810_45_376"].ToString(), rule["P1810_45_377"].ToString(), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            if (Convert.ToBoolean(rule["P1810_45_353"]))
+            {
+                Response.RedirectPermanent(target, true);
+            }
+            Server.Transfer(target.TrimStart('/'), true);
+        }
+        Response.StatusCode = 404;
         Response.End();
     }
 

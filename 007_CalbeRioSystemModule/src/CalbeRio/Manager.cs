@@ -198,6 +198,9 @@ namespace CalbeRio
         public DataTable Properties { get { return _properties; } }
         public DataTable Roles { get { return _roles; } }
 
+        /// <summary>重写规则（calberio.aspx?/路径使用）</summary>
+        public DataTable Rewrites { get { return _rewrites; } }
+
         public Dictionary<string, string> Site
         {
             get
