@@ -93,6 +93,33 @@ namespace CalbeRio.Tests
             return Send(url, null, body.ToArray(), "multipart/form-data; boundary=" + boundary);
         }
 
+        /// <summary>The tables of the site's database (for rules about its schema).</summary>
+        public List<string> Tables()
+        {
+            return Query("SELECT name FROM sqlite_master WHERE type='table'", 0);
+        }
+
+        public List<string> Columns(string table)
+        {
+            return Query("PRAGMA table_info(\"" + table + "\")", 1);
+        }
+
+        private List<string> Query(string sql, int column)
+        {
+            var result = new List<string>();
+            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(Root, "data", "system.config")))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = sql;
+                    using (var reader = command.ExecuteReader())
+                        while (reader.Read()) result.Add(reader.GetString(column));
+                }
+            }
+            return result;
+        }
+
         public string Get(string url) { return Send(url, null, null, null); }
 
         public string Send(string url, string form, byte[] body, string contentType)

@@ -407,6 +407,8 @@ namespace CalbeRio
             UpdatePermissions();
             UpdateExtraInstances();
             UpdateRewrite();
+            UpdatePages();
+            UpdateTask();
         }
 
         private void Setup(string file)
