@@ -76,6 +76,7 @@ namespace System.Data.OleDb
             Prepared p = new Prepared();
             List<int> order = new List<int>();
             p.Tokens = JetSql.Xlate(toks);
+            JetSchema.Coerce(con, p.Tokens);
             p.Sql = JetSql.Emit(p.Tokens, order);
             int count = parameters == null ? 0 : parameters.Count;
             if (order.Count > count) throw new OleDbException("No value given for one or more required parameters.", null);

@@ -219,6 +219,7 @@ namespace System.Data.OleDb
         };
 
         static bool IsKeyword(string upper) { return Keywords.Contains(upper); }
+        internal static bool IsKeywordWord(string word) { return Keywords.Contains(word); }
 
         static readonly Dictionary<string, string> Functions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) {
             { "LEFT", "JETLEFT" }, { "RIGHT", "JETRIGHT" }, { "LEN", "JETLEN" }, { "MID", "JETMID" }, { "INSTR", "JETINSTR" },

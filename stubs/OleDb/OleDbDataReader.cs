@@ -30,6 +30,7 @@ namespace System.Data.OleDb
             declTypes = new string[n];
             for (int i = 0; i < n; i++) {
                 names[i] = r.GetName(i);
+                if (hints != null) names[i] = hints.Name(i, names[i]);
                 string decl = null;
                 try { decl = r.GetDataTypeName(i); } catch { }
                 if (String.IsNullOrEmpty(decl) && hints != null) decl = hints.DeclType(i, names[i]);
