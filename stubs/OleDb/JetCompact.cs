@@ -14,7 +14,7 @@ namespace JRO
             string source = new OleDbConnection(sourceConnection).DataSource;
             string dest = new OleDbConnection(destConnection).DataSource;
             if (File.Exists(dest)) throw new IOException("Database '" + dest + "' already exists.");
-            using (SqliteConnection con = new SqliteConnection("Data Source=" + source + ";Version=3")) {
+            using (SqliteConnection con = new SqliteConnection("Data Source=" + source + ";Version=3;Enlist=N")) {
                 con.Open();
                 using (SqliteCommand cmd = con.CreateCommand()) {
                     cmd.CommandText = "VACUUM INTO @dest";

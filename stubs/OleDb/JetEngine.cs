@@ -40,7 +40,7 @@ namespace System.Data.OleDb
             }
             string dir = Path.GetDirectoryName(Path.GetFullPath(dataSource));
             if (!String.IsNullOrEmpty(dir) && !Directory.Exists(dir)) Directory.CreateDirectory(dir);
-            SqliteConnection con = new SqliteConnection("Data Source=" + dataSource + ";Version=3");
+            SqliteConnection con = new SqliteConnection("Data Source=" + dataSource + ";Version=3;Enlist=N");
             con.Open();
             using (SqliteCommand cmd = con.CreateCommand()) {
                 cmd.CommandText = "PRAGMA busy_timeout=30000";
@@ -490,7 +490,18 @@ namespace System.Data.OleDb
                 if (toks[i].Is("COLUMN")) i++;
                 foreach (List<Tok> def in SplitComma(toks.GetRange(i, toks.Count - i))) {
                     JetColumn c = ParseColumn(def, 0);
+                    string dflt = null;
+                    if (c.Default != null && c.Default.StartsWith("(")) {
+                        // SQLite adds no column with a non-constant default: new rows get it from a trigger
+                        dflt = c.Default;
+                        c.Default = null;
+                    }
                     Exec(con, "ALTER TABLE " + JetSql.Quote(table) + " ADD COLUMN " + ColumnSql(c, false, true));
+                    if (dflt != null) {
+                        Exec(con, "CREATE TRIGGER " + JetSql.Quote("dflt$" + table + "$" + c.Name) + " AFTER INSERT ON " + JetSql.Quote(table)
+                            + " FOR EACH ROW WHEN NEW." + JetSql.Quote(c.Name) + " IS NULL BEGIN UPDATE " + JetSql.Quote(table) + " SET "
+                            + JetSql.Quote(c.Name) + "=" + dflt + " WHERE rowid=NEW.rowid; END");
+                    }
                     if (c.PrimaryKey) AddConstraint(con, table, "pk_" + c.Name, "PRIMARY KEY", new List<string> { c.Name }, null, null, null, null);
                     else if (c.Unique) AddConstraint(con, table, "uq_" + c.Name, "UNIQUE", new List<string> { c.Name }, null, null, null, null);
                 }
@@ -533,6 +544,7 @@ namespace System.Data.OleDb
                     }
                 }
             }
+            Exec(con, "DROP TRIGGER IF EXISTS " + JetSql.Quote("dflt$" + table + "$" + column));
             Exec(con, "ALTER TABLE " + JetSql.Quote(table) + " DROP COLUMN " + JetSql.Quote(column));
         }
 

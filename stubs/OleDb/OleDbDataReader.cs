@@ -60,9 +60,10 @@ namespace System.Data.OleDb
                     else if (t != vt) t = (t == typeof(int) || t == typeof(long) || t == typeof(double)) && (vt == typeof(int) || vt == typeof(long) || vt == typeof(double)) ? typeof(double) : typeof(string);
                 }
                 if (t == null) t = typeof(string);
+                if (t == typeof(string)) t = JetSchema.TextType(rows, i);
                 types[i] = t;
                 foreach (object[] row in rows) {
-                    if (!(row[i] is DBNull) && row[i].GetType() != t) row[i] = t == typeof(string) ? JetFunctions.Str(row[i]) : Convert.ChangeType(row[i], t, CultureInfo.InvariantCulture);
+                    if (!(row[i] is DBNull) && row[i].GetType() != t) row[i] = t == typeof(string) ? JetFunctions.Str(row[i]) : JetSchema.FromStorage(row[i], t);
                 }
             }
         }
