@@ -209,7 +209,7 @@ namespace System.Data.OleDb
             JetColumn c = new JetColumn();
             c.Name = NameOf(def[start]);
             int i = start + 1;
-            string type = "TEXT";
+            string type = "";
             Tok size = null;
             if (i < def.Count && def[i].Kind == TK.Word && !IsColumnAttr(def[i].Upper)) {
                 type = def[i].Upper;
@@ -305,6 +305,9 @@ namespace System.Data.OleDb
                 case "BINARY": case "VARBINARY": case "LONGBINARY": case "IMAGE": case "OLEOBJECT": case "GENERAL":
                     c.SqlType = "BLOB";
                     break;
+                case "":
+                    c.SqlType = "";
+                    break;
                 default:
                     c.SqlType = type + (args == "" ? "" : "(" + args + ")");
                     break;
@@ -313,7 +316,7 @@ namespace System.Data.OleDb
 
         static string ColumnSql(JetColumn c, bool identityIsKey, bool forAlter)
         {
-            StringBuilder sb = new StringBuilder(JetSql.Quote(c.Name) + " " + c.SqlType);
+            StringBuilder sb = new StringBuilder(JetSql.Quote(c.Name) + (c.SqlType == "" ? "" : " " + c.SqlType));
             if (c.Identity && identityIsKey && !forAlter) sb.Append(" PRIMARY KEY AUTOINCREMENT");
             if (c.NotNull && !(forAlter && c.Default == null)) sb.Append(" NOT NULL");
             if (c.Default != null) sb.Append(" DEFAULT " + c.Default);

@@ -89,6 +89,12 @@ namespace System.Data.OleDb
                     i = j + 1;
                     continue;
                 }
+                if (IsHex(c) && i + 36 <= n && BareGuidRx.IsMatch(sql.Substring(i, 36)) && (i + 36 == n || !(Char.IsLetterOrDigit(sql[i + 36]) || sql[i + 36] == '_'))
+                    && (i == 0 || !(Char.IsLetterOrDigit(sql[i - 1]) || sql[i - 1] == '_'))) {
+                    list.Add(new Tok(TK.Str, sql.Substring(i, 36).ToLowerInvariant()));
+                    i += 36;
+                    continue;
+                }
                 if (Char.IsDigit(c) || (c == '.' && i + 1 < n && Char.IsDigit(sql[i + 1]) && (list.Count == 0 || list[list.Count - 1].Kind != TK.Word && list[list.Count - 1].Kind != TK.Name))) {
                     int j = i;
                     while (j < n && (Char.IsDigit(sql[j]) || sql[j] == '.')) j++;
@@ -127,6 +133,10 @@ namespace System.Data.OleDb
             }
             return list;
         }
+
+        static readonly Regex BareGuidRx = new Regex(@"^[0-9a-fA-F]{8}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{12}$");
+
+        static bool IsHex(char c) { return (c >= '0' && c <= '9') || (c >= 'a' && c <= 'f') || (c >= 'A' && c <= 'F'); }
 
         static Tok StrTok(string s)
         {
@@ -249,6 +259,14 @@ namespace System.Data.OleDb
                     outp.Add(t);
                     continue;
                 }
+                if (t.IsSym("/")) {
+                    // Jet's '/' divides as Double
+                    outp.Add(new Tok(TK.Op, "*"));
+                    outp.Add(new Tok(TK.Num, "1.0"));
+                    outp.Add(t);
+                    continue;
+                }
+                if (t.IsSym("\\")) { outp.Add(new Tok(TK.Op, "/")); continue; }
                 if (t.Kind != TK.Word) { outp.Add(t); continue; }
                 string u = t.Upper;
                 bool afterDot = i > 0 && list[i - 1].IsSym(".");

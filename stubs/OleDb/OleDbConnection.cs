@@ -114,7 +114,7 @@ namespace System.Data.OleDb
         public new OleDbTransaction BeginTransaction(IsolationLevel isolationLevel)
         {
             if (LocalTransaction != null) throw new InvalidOperationException("OleDbConnection does not support parallel transactions.");
-            JetEngine.Exec(Physical, enlistment != null ? "SAVEPOINT jetlocal" : "BEGIN");
+            JetEngine.Exec(Physical, enlistment != null ? "SAVEPOINT jetlocal" : "BEGIN IMMEDIATE");
             LocalTransaction = new OleDbTransaction(this, isolationLevel, enlistment != null);
             return LocalTransaction;
         }
