@@ -391,7 +391,7 @@ namespace CalbeRio
         /// </summary>
         public void InitSystem()
         {
-            _site = null;
+            UpdateSite("Global", null);
             UpdateModules();
             string file = GetConnectionString(0, null);
             file = Regex.Match(file, @"Data Source=([^;]*)", RegexOptions.IgnoreCase).Groups[1].Value;
