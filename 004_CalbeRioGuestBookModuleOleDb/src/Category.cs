@@ -157,9 +157,9 @@ namespace CalbeRio.GuestBookModule.OleDb
         {
             Command.Parameters.Clear();
             string filters = null;
-            if (changes.ContainsKey("P2080_3_26"))
+            if (changes.ContainsKey("P2080_3_26" + Lang))
             {
-                Command.Parameters.Add("@P2080_1_34", MapType("P2080_1_34")).Value = changes["P2080_3_26"];
+                Command.Parameters.Add("@P2080_1_34", MapType("P2080_1_34")).Value = changes["P2080_3_26" + Lang];
                 filters = MapColumn("P2080_1_34") + "=?";
             }
             if (filters != null)

@@ -83,9 +83,9 @@ namespace CalbeRio.GuestBookModule.OleDb
         {
             Command.Parameters.Clear();
             string setM = null;
-            if (changes.ContainsKey("P2080_2_20"))
+            if (changes.ContainsKey("P2080_2_20" + Lang))
             {
-                Command.Parameters.Add("@P2080_1_32", MapType("P2080_1_32")).Value = changes["P2080_2_20"];
+                Command.Parameters.Add("@P2080_1_32", MapType("P2080_1_32")).Value = changes["P2080_2_20" + Lang];
                 setM = MapColumn("P2080_1_32") + "=?";
             }
             if (setM != null)
