@@ -477,7 +477,7 @@ namespace CalbeRio
                     modules = module.List(-1, -1, "P1810_5_116=" + other.GetAttribute("Module"), null);
                 }
                 Dictionary<string, object> item4 = new Dictionary<string, object>();
-                item4["P1810_3_57"] = modules.Rows[0]["P1810_5_110"];
+                item4["P1810_3_57"] = modules.Select("P1810_5_116='" + other.GetAttribute("Module") + "'")[0]["P1810_5_110"];
                 item4["P1810_3_58"] = other.GetAttribute("Name");
                 item4["P1810_3_452"] = other.GetAttribute("IsMultiUser") == "true";
                 Add("Instance", item4, ab);
@@ -559,12 +559,17 @@ namespace CalbeRio
         }
 
         /// <summary>
-        /// 权限：无角色的管理员有全部权限；有角色的管理员按角色的权限（没有时按角色的默认），
+        /// 权限：无角色的管理员有全部权限；有角色的管理员按角色的权限（没有时按角色的默认），访客按无角色的权限，
         /// 再按记录的许可；会员由其模块的实例配置判断
         /// </summary>
         public bool HasRight(string userID, int instanceInnerID, Guid? subInstanceID, string lang, Object objectIDOrName, Object operationIDOrName, Guid recordID)
         {
             Dictionary<string, string> user = User;
+            if (user == null && userID == null)
+            {
+                // 没有登录的访客：按无角色（RoleID为空）的权限
+                user = new Dictionary<string, string> { { "ID", Guid.Empty.ToString() }, { "Namespace", "CalbeRio.SystemModule" }, { "RoleID", Guid.Empty.ToString() } };
+            }
             if (user == null || (userID != null && userID != user["ID"]))
             {
                 return false;
