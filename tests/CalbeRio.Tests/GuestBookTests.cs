@@ -10,12 +10,15 @@ namespace CalbeRio.Tests
     {
         private readonly Site _site;
         private readonly int _gb;
+        private readonly string _instance;
 
         public GuestBookTests(Site site)
         {
             _site = site;
             _site.Login();
-            _gb = _site.InstanceOf("CalbeRio.GuestBookModule");
+            var instance = _site.List(0, "Instance").Single(r => (string)r["P1810_3_58"] == "GuestBook");
+            _gb = (int)instance["P1810_3_56"];
+            _instance = (string)instance["P1810_3_55"];
         }
 
         private string Post(string form)
@@ -72,15 +75,14 @@ namespace CalbeRio.Tests
             var config = new XmlDocument();
             config.Load(Path.Combine(_site.Root, "module", "CalbeRio.GuestBookModule", "module.config"));
             XmlNode guestBook = config.SelectSingleNode("//Object[Name='GuestBook']");
-            string instance = (string)_site.List(0, "Instance").Single(r => (int)r["P1810_3_56"] == _gb)["P1810_3_55"];
-            string privilege = (string)_site.Call(0, "Privilege", "Add", null, Site.Form("RoleID", "", "InstanceID", instance, "Lang", "CHS",
+            string privilege = (string)_site.Call(0, "Privilege", "Add", null, Site.Form("RoleID", "", "InstanceID", _instance, "Lang", "CHS",
                 "ObjectID", guestBook.SelectSingleNode("ID").InnerText, "ObjectName", "GuestBook",
                 "OperationID", guestBook.SelectSingleNode("Operations/Operation[Name='Add']/ID").InnerText, "OperationName", "Add"));
 
             _site.Logout();
             string id = Post(Site.Form("Name", "Zhao", "Subject", "From a visitor", "Content", "x", "IsChecked", "false"));
             Assert.Equal("lang_no_right", Assert.Throws<JobException>(() => _site.List(_gb, "GuestBook")).Message);
-            Assert.Throws<JobException>(() => _site.Call(_gb, "GuestBook", "Check", "ID=1"));
+            Assert.Equal("lang_no_right", Assert.Throws<JobException>(() => _site.Call(_gb, "GuestBook", "Check", "ID=1")).Message);
 
             _site.Login();
             var row = Message(id);
@@ -143,8 +145,7 @@ namespace CalbeRio.Tests
         {
             _site.Login();
             _site.Call(_gb, "InstanceConfig", "SetBasicSettings", null, Site.Form("IsNeedToCheck", "true", "EnableHtmlEditor", "false"));
-            string instance = (string)_site.List(0, "Instance").Single(r => (int)r["P1810_3_56"] == _gb)["P1810_3_55"];
-            string file = Directory.GetFiles(_site.Root, "instance.config", SearchOption.AllDirectories).Single(f => f.Contains(instance));
+            string file = Directory.GetFiles(_site.Root, "instance.config", SearchOption.AllDirectories).Single(f => f.Contains(_instance));
             var config = new XmlDocument();
             config.Load(file);
             Assert.Equal("true", config.SelectSingleNode("//BasicSettings/IsNeedToCheck").InnerText);
