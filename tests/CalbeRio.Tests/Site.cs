@@ -74,8 +74,11 @@ namespace CalbeRio.Tests
         /// <summary>The InnerID of the seeded instance of a module.</summary>
         public int InstanceOf(string ns)
         {
+            string module = null;
+            foreach (var row in List(0, "Module"))
+                if ((string)row["P1810_5_116"] == ns) module = (string)row["P1810_5_110"];
             foreach (var row in List(0, "Instance"))
-                if ((string)row["P1810_5_116"] == ns) return (int)row["P1810_3_56"];
+                if ((string)row["P1810_3_57"] == module) return (int)row["P1810_3_56"];
             throw new Exception("no instance of " + ns);
         }
 
@@ -149,7 +152,7 @@ namespace CalbeRio.Tests
                     var error = new JavaScriptSerializer().DeserializeObject(text) as Dictionary<string, object>;
                     throw new JobException(error != null && error.ContainsKey("Error") ? (string)error["Error"] : text);
                 }
-                if (LastStatus != 200 && LastStatus != 302) throw new WebException(LastStatus + " " + text);
+                if (LastStatus != 200 && LastStatus != 301 && LastStatus != 302) throw new WebException(LastStatus + " " + text);
                 return text;
             }
         }

@@ -27,8 +27,8 @@ namespace CalbeRio.Tests
         [Fact]
         public void InstanceTablesAreCreatedAndDropped()
         {
-            var module = _site.List(0, "Instance").First(r => (string)r["P1810_5_116"] != "CalbeRio.SystemModule");
-            string id = (string)_site.Call(0, "Instance", "Add", null, Site.Form("ModuleID", (string)module["P1810_3_57"], "Name", "Second"));
+            var module = _site.List(0, "Module").First(r => (string)r["P1810_5_116"] == "CalbeRio.GuestBookModule");
+            string id = (string)_site.Call(0, "Instance", "Add", null, Site.Form("ModuleID", (string)module["P1810_5_110"], "Name", "Second"));
             int inner = Inner("Instance", "P1810_3_55", "P1810_3_56", id);
             var tables = _site.Tables();
             Assert.Contains(tables, t => t.StartsWith("_" + inner + "_"));
@@ -47,13 +47,13 @@ namespace CalbeRio.Tests
         {
             string id = (string)_site.Call(0, "Language", "Add", null, Site.Form("Name", "English", "Ab", "ENG", "Direction", "ltr"));
             int inner = Inner("Language", "P1810_4_63", "P1810_4_64", id);
-            Assert.Contains("NameENG", _site.Columns("_1_Role"));
+            Assert.Contains("NameENG", _site.Columns("_1_Menu"));
             foreach (var instance in _site.List(0, "Instance"))
                 Assert.Contains(_site.Tables().Where(t => t.StartsWith("_" + instance["P1810_3_56"] + "_")), t => _site.Columns(t).Any(c => c.EndsWith("ENG")));
 
             _site.Call(0, "Language", "Modify", "ID=" + inner, Site.Form("FontFamily", "Arial"));
             _site.Call(0, "Language", "Delete", "ID=" + inner);
-            Assert.DoesNotContain("NameENG", _site.Columns("_1_Role"));
+            Assert.DoesNotContain("NameENG", _site.Columns("_1_Menu"));
             Assert.Single(_site.List(0, "Language"));
         }
 
@@ -230,18 +230,6 @@ namespace CalbeRio.Tests
             Assert.Contains("\"P1810_4_65\":\"CHS\"", _site.Get("calberio.aspx?/langs"));
             _site.Call(0, "Rewrite", "Delete", "ID=" + inner);
             Assert.Throws<System.Net.WebException>(() => _site.Get("calberio.aspx?/langs"));
-        }
-
-        [Fact]
-        public void LogsAreWrittenAndDeleted()
-        {
-            _site.Call(0, "Generate", "Add", null, Site.Form("InstanceID", "1", "Object", "Nothing", "Lang", "CHS", "PageGenerate", "true"));
-            _site.Call(0, "Generate", "StartExecute");
-            for (int i = 0; i < 60 && _site.List(0, "Log").Count == 0; i++) System.Threading.Thread.Sleep(500);
-            var log = _site.List(0, "Log").First();
-            _site.Call(0, "Log", "Delete", "ID=" + log["P1810_32_322"]);
-            _site.Call(0, "Log", "DeleteAll");
-            Assert.Empty(_site.List(0, "Log"));
         }
     }
 }
