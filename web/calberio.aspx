@@ -48,6 +48,10 @@
                 }
                 result = files.Count == 1 ? (object)files[0] : files;
             }
+            else if (action == "Generate")
+            {
+                result = Generate(manager, Request.QueryString["Path"]);
+            }
             else
             {
                 throw new Exception("lang_header_param");
@@ -65,6 +69,30 @@
         Response.ContentType = "application/json";
         Response.Write(new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Serialize(ToJson(result)));
         Response.End();
+    }
+
+    // Action=Generate&Path=<页面路径>：执行路径所在频道的模板页面，写成Path处的静态文件；GetPageCount=1时回答页数
+    private object Generate(IManager manager, string path)
+    {
+        DataRow channel = manager.GetChannel(path);
+        foreach (DataRow page in manager.Pages.Select("P1810_12_165='" + channel["P1810_9_143"].ToString().Replace("'", "''") + "'"))
+        {
+            string pathInChannel = page["P1810_12_167"].ToString() == "" ? page["P1810_12_166"].ToString().Replace(".dwt", "") : page["P1810_12_167"].ToString();
+            if (channel["P1810_9_146"] + pathInChannel.Replace("{Ext}", channel["P1810_9_381"].ToString()).Replace("{Page}", "") != path)
+            {
+                continue;
+            }
+            if (Request.QueryString["GetPageCount"] == "1")
+            {
+                return 1;
+            }
+            StringWriter writer = new StringWriter();
+            Server.Execute(manager.GetTemplatePath(page["P1810_12_165"].ToString()) + page["P1810_12_166"], writer);
+            manager.MakeSureFolderExist(Path.GetDirectoryName(manager.MapPath(path)));
+            File.WriteAllText(manager.MapPath(path), writer.ToString());
+            return path;
+        }
+        throw new Exception("lang_page_not_exist");
     }
 
     // calberio.aspx?/<路径>：按重写规则调用实例对象的操作，或转到规则的目标地址

@@ -236,6 +236,9 @@ namespace CalbeRio.SystemModule.Bll
 
             //创建新模块
             xmlDoc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\" ?><configuration></configuration>");
+            int number = 0;
+            foreach (char c in item["P1810_5_116"].ToString()) number += c;
+            xmlDoc.DocumentElement.SetAttribute("Number", number.ToString());
 
             node = xmlDoc.CreateElement("ID");
             xmlDoc.DocumentElement.AppendChild(node);

@@ -510,7 +510,7 @@ namespace CalbeRio.SystemModule.Bll
                 return;
             }
             Manager.DeleteFolder(skinFolder, true);
-            string templateFolder = Path.GetDirectoryName(skinFolder.TrimEnd('\\'));
+            string templateFolder = Path.GetDirectoryName(skinFolder.TrimEnd('\\', '/'));
             string[] skins = Directory.GetDirectories(templateFolder, "*", SearchOption.AllDirectories);
             if (skins.Length == 0)
             {

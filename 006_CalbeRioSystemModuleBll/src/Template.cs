@@ -1124,7 +1124,7 @@ namespace CalbeRio.SystemModule.Bll
                     }
                     else
                     {
-                        pageFolder = Path.GetDirectoryName(eachConfigFile) + "\\";
+                        pageFolder = Path.GetDirectoryName(eachConfigFile) + Path.DirectorySeparatorChar;
                     }
 
                     if (Directory.Exists(pageFolder))

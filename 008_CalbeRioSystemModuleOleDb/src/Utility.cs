@@ -45,14 +45,14 @@ namespace CalbeRio.SystemModule.OleDb
 
         private static string GetBackupPath(string privdatapath, string name)
         {
-            string baseDir = privdatapath + "backup\\";
+            string baseDir = privdatapath + "backup" + Path.DirectorySeparatorChar;
             string path = baseDir + name;
 
             // Both paths are normalised and given one trailing separator so a name like "..\x" or
             // an absolute path that resolves outside backup\ fails the prefix test, and a sibling
             // such as "backup2" cannot match "backup\".
-            string fullBase = Path.GetFullPath(baseDir).TrimEnd('\\', '/') + "\\";
-            string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + "\\";
+            string fullBase = Path.GetFullPath(baseDir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
 
             // The length check rejects an empty or "." name, which would resolve to the backup
             // folder itself and let a backup delete the whole folder.
@@ -70,7 +70,7 @@ namespace CalbeRio.SystemModule.OleDb
             // compacts.
             EndWork();
 
-            object dbEngine = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
+            object dbEngine = Activator.CreateInstance(Type.GetType("JRO.JetEngine"));
 
             string old = Manager.MapPath(Manager.GetDataPath(null, null) + "system.config");
             string tmp = Manager.MapPath(Manager.GetDataPath(null, null) + "temp.mdb");
@@ -87,7 +87,7 @@ namespace CalbeRio.SystemModule.OleDb
             File.Delete(old);
             File.Move(tmp, old);
 
-            Marshal.ReleaseComObject(dbEngine);
+            if (Marshal.IsComObject(dbEngine)) Marshal.ReleaseComObject(dbEngine);
             dbEngine = null;
         }
 

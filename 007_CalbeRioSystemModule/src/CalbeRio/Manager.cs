@@ -26,6 +26,7 @@ namespace CalbeRio
         private readonly string _root;
         private readonly string _webPath;
         private Dictionary<string, string> _site;
+        private string _modulesStamp;
         private DataTable _instances, _channels, _languages, _pages, _objects, _properties, _roles, _privileges, _permissions, _extraInstances, _rewrites;
 
         public Manager()
@@ -41,6 +42,10 @@ namespace CalbeRio
             if (String.IsNullOrEmpty(path))
             {
                 return _root;
+            }
+            if (path.StartsWith(_root))
+            {
+                return path;
             }
             if (path.StartsWith("~/"))
             {
@@ -194,8 +199,8 @@ namespace CalbeRio
         public DataTable Channels { get { return _channels; } }
         public DataTable Languages { get { return _languages; } }
         public DataTable Pages { get { return _pages; } }
-        public DataTable Objects { get { return _objects; } }
-        public DataTable Properties { get { return _properties; } }
+        public DataTable Objects { get { CheckModules(); return _objects; } }
+        public DataTable Properties { get { CheckModules(); return _properties; } }
         public DataTable Roles { get { return _roles; } }
 
         /// <summary>重写规则（calberio.aspx?/路径使用）</summary>
@@ -230,6 +235,23 @@ namespace CalbeRio
             using (IDbObject obj = (IDbObject)CreateObject(objectName, 0, lang, false))
             {
                 return obj.List(-1, -1, null, null);
+            }
+        }
+
+        /// <summary>
+        /// 模块的module.config改过（增删或改写）时重读对象和属性
+        /// </summary>
+        private void CheckModules()
+        {
+            StringBuilder stamp = new StringBuilder();
+            foreach (string file in Directory.GetFiles(MapPath(GetModulePath(null)), "module.config", SearchOption.AllDirectories))
+            {
+                stamp.Append(file).Append(File.GetLastWriteTimeUtc(file).Ticks).Append(new FileInfo(file).Length);
+            }
+            if (stamp.ToString() != _modulesStamp)
+            {
+                _modulesStamp = stamp.ToString();
+                UpdateModules();
             }
         }
 
