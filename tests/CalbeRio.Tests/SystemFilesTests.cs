@@ -191,8 +191,9 @@ namespace CalbeRio.Tests
             Assert.Equal("gb", _site.List(0, "Template.Module", "Condition=P1810_15_175=" + t).Single()["P1810_15_177"]);
             _site.Call(0, "Template.Module", "Delete", q + "&_Mark=gb");
 
-            Directory.CreateDirectory(Local("cache", "template", "CHS", t));
+            Directory.CreateDirectory(Local("cache", "template", t, "CHS"));
             _site.Call(0, "Template", "ClearCache", "Path=" + t);
+            Assert.False(Directory.Exists(Local("cache", "template", t)));
             _site.Call(0, "Template.Page", "Delete", q + "&PathInTemplate=index.dwt.aspx");
             _site.Call(0, "Template", "Delete", "Path=" + t);
             Assert.False(Directory.Exists(Local("template", t)));
@@ -228,11 +229,11 @@ namespace CalbeRio.Tests
 
             string i = "SkinPath=" + s + "&FolderName=icons";
             _site.Call(0, "Skin.Image", "AddFolder", i);
-            _site.Upload(0, "Skin.Image", "Upload", "f", "a.png", Png, "SkinPath=" + s + "&FolderName=images/icons");
-            Assert.True(File.Exists(Local("template", s, "images", "icons", "a.png")));
+            _site.Upload(0, "Skin.Image", "Upload", "f", "a.png", Png, "SkinPath=" + s + "&FolderName=image/icons");
+            Assert.True(File.Exists(Local("template", s, "image", "icons", "a.png")));
             _site.Call(0, "Skin.Image", "DeleteFile", i + "&FileName=a.png");
             _site.Call(0, "Skin.Image", "DeleteFolder", i);
-            Assert.False(Directory.Exists(Local("template", s, "images", "icons")));
+            Assert.False(Directory.Exists(Local("template", s, "image", "icons")));
 
             string eng = (string)_site.Call(0, "Language", "Add", null, Site.Form("Name", "English", "Ab", "ENG", "Direction", "rtl"));
             _site.Call(0, "Skin.Css", "Add", "SkinPath=" + s, Site.Form("Name", "site.css", "Content", "p{float:left;margin:1px 2px 3px 4px}"));
@@ -305,17 +306,54 @@ namespace CalbeRio.Tests
             _site.Call(0, "Utility", "BackupSite");
             Assert.True(File.Exists(Local("backup.zip")));
             File.Delete(Local("backup.zip"));
-            _site.Upload(0, "Utility", "UploadUpgrade", "f", "u.zip", File.ReadAllBytes(Local(Pack("readme", "readme.txt", "upgrade").TrimStart('/'))));
-            Assert.True(File.Exists(Local("upgrade", "readme", "readme.txt")));
-            _site.Call(0, "FileManager", "Delete", "Path=/ud/pack.zip");
-            Assert.Equal("_lang_upgrade_file_not_exist", Assert.Throws<JobException>(() => _site.Call(0, "Utility", "Upgrade")).Message);
-            // CheckUpgrade reads the upgrade server's fixed https-free URL; with no proxy setting it can't reach a stand-in
-            Assert.Throws<JobException>(() => _site.Call(0, "Utility", "CheckUpgrade"));
             DateTime before = File.GetLastWriteTime(Local("web.config"));
             Thread.Sleep(1100);
             _site.Call(0, "Utility", "InitSystem");
             Assert.True(File.GetLastWriteTime(Local("web.config")) > before);
             Restarted();
+        }
+
+        [Fact]
+        public void UpgradesFromTheUpgradeServerStandIn()
+        {
+            // the upgrade server is reached through web.config's proxy setting: a stand-in proxy on this machine answers
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string config = File.ReadAllText(Local("web.config")), request = null;
+            File.WriteAllText(Local("web.config"), config.Replace("</configuration>", "<system.net><defaultProxy><proxy proxyaddress=\"http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/\" bypassonlocal=\"true\" usesystemdefault=\"false\" /></defaultProxy></system.net></configuration>"));
+            Restarted();
+            var server = System.Threading.Tasks.Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                using (var stream = client.GetStream())
+                {
+                    byte[] buffer = new byte[4096];
+                    request = Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                    byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\n\r\n<Upgrades><Upgrade From=\"\" To=\"1.1.0\" Url=\"u\" ReadMe=\"r\" Time=\"t\"/></Upgrades>");
+                    stream.Write(answer, 0, answer.Length);
+                }
+            });
+            try
+            {
+                Assert.Contains("To:\"1.1.0\"", (string)_site.Call(0, "Utility", "CheckUpgrade"));
+                server.Wait();
+                Assert.StartsWith("GET http://www.update-server.example/external/upgrade.xml", request);
+            }
+            finally
+            {
+                listener.Stop();
+                File.WriteAllText(Local("web.config"), config);
+                Restarted();
+            }
+
+            Assert.Equal("_lang_upgrade_file_not_exist", Assert.Throws<JobException>(() => _site.Call(0, "Utility", "Upgrade")).Message);
+            string dll = Path.Combine(Path.GetTempPath(), "upgrade.dll");
+            new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters { OutputAssembly = dll },
+                "namespace CalbeRio { public class Upgrade { public void Run() { System.IO.File.WriteAllText(@\"" + Local("upgraded.txt") + "\", \"1.1.0\"); } } }");
+            _site.Upload(0, "Utility", "UploadUpgrade", "f", "u.zip", File.ReadAllBytes(Local(Pack("", "upgrade.dll", File.ReadAllBytes(dll)).TrimStart('/'))));
+            _site.Call(0, "FileManager", "Delete", "Path=/ud/pack.zip");
+            _site.Call(0, "Utility", "Upgrade");
+            Assert.Equal("1.1.0", File.ReadAllText(Local("upgraded.txt")));
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace CalbeRio
         public string GetSkinPath(string skinPath) { return GetTemplatePath(skinPath); }
         public string GetSkinPath(DataRow channel) { return GetSkinPath(channel["P1810_9_144"].ToString()); }
         public string GetCssPath(string skinPath) { return GetSkinPath(skinPath) + "css/"; }
-        public string GetImagePath(string skinPath) { return GetSkinPath(skinPath) + "images/"; }
+        public string GetImagePath(string skinPath) { return GetSkinPath(skinPath) + "image/"; }
         public string GetJsPath(string templatePath) { return GetTemplatePath(templatePath) + "js/"; }
 
         public string GetTemplatePath(string templatePath)
@@ -74,7 +74,7 @@ namespace CalbeRio
 
         public string GetCachedTemplatePath(string templatePath, string langAb, bool isDebug)
         {
-            return GetCachePath() + "template/" + (isDebug ? "debug/" : "") + (String.IsNullOrEmpty(langAb) ? "" : langAb + "/") + (templatePath ?? "").TrimStart('/');
+            return GetCachePath() + "template/" + (isDebug ? "debug/" : "") + (templatePath ?? "").TrimStart('/') + (String.IsNullOrEmpty(langAb) ? "" : langAb + "/");
         }
 
         public string GetModulePath(string ns)
