@@ -92,7 +92,7 @@ namespace CalbeRio.AdModule.OleDb
 		public void Add(Dictionary<string,object> item)
 		{
 			Command.Parameters.Clear();
-			item.Add("P1330_4_24","|"+Lang+"|");
+			item.Add("P1330_6_61","|"+Lang+"|");
 			StringBuilder txt1=new StringBuilder();
 			StringBuilder txt2=new StringBuilder();
 			PrepareParameters(txt1,txt2,item);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CalbeRio.AdModule.Dal;
-using CalbeRio.AdModule.Interface;
 using System.Data;
 
 namespace CalbeRio.AdModule.Bll

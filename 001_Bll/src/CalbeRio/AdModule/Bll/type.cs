@@ -503,7 +503,7 @@ namespace CalbeRio.AdModule.Bll
             }
 
             //position check
-            using (Position.IPosition positionManager = (Position.IPosition)Manager.CreateObject("Position", InstanceID, Lang))
+            using (IPosition positionManager = (IPosition)Manager.CreateObject("Position", InstanceID, Lang))
             {
                 DataTable dtPositionLink = (positionManager as IDbObject).List(1, 1, "P1330_4_12=" + guid, null);
                 if (dtPositionLink.Rows.Count > 0)
