@@ -24,6 +24,9 @@ namespace CalbeRio.AdModule.Bll
         public InstanceConfig(int instanceID, string lang, bool checkRight, string database)
             : base(instanceID, lang, checkRight)
         {
+            string fileName = this.Manager.MapPath(this.Manager.GetDataPath(instanceID, this.Lang)) + "instance.config";
+            if (File.Exists(fileName)) this.XmlDoc.Load(fileName);
+            else this.XmlDoc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\" ?><configuration></configuration>");
         }
 
         /// <summary>
