@@ -48,6 +48,15 @@
                 }
                 result = files.Count == 1 ? (object)files[0] : files;
             }
+            else if (action == "Ad")
+            {
+                using (IObject obj = manager.CreateObject("Click", instanceID, lang, false))
+                {
+                    ((CalbeRio.AdModule.Bll.IClick)obj).ClickAd(Convert.ToInt32(Request.QueryString["ID"]));
+                }
+                Response.Redirect(Request.QueryString["Redirect"], false);
+                return;
+            }
             else
             {
                 throw new Exception("lang_header_param");

@@ -257,7 +257,7 @@ namespace CalbeRio.AdModule.Bll
                                 {
                                     DataRow newRow = newPosition.NewRow();
                                     newRow["P1330_4_10"] = guid;
-                                    newRow["P1330_4_13"] = adDirective.Groups[0].Value;
+                                    newRow["P1330_4_13"] = adDirective.Groups[2].Value + adDirective.Groups[5].Value;
                                     newRow["P1330_4_21"] = positionDirectiveRegexMatch.Groups["v"].Value;
 
                                     positionDirectiveRegexMatch = System.Text.RegularExpressions.Regex.Match(positionDirectiveRegexMatch.Groups["v"].Value, @"<a href=""(?<u>.*?)""[^>]*><img src=""(?<s>.*?)"" alt="".*?"" style=""width:(?<w>\d+)px;height:(?<h>\d+)px""\s*/?></a>");

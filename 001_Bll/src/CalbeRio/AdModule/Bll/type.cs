@@ -678,6 +678,11 @@ namespace CalbeRio.AdModule.Bll
             return List(page, pageSize, conditionDic, null);
         }
 
+        protected override DataTable _List(int page, int pageSize, Dictionary<string, object> condition, Dictionary<string, string> sort)
+        {
+            return List(page, pageSize, condition, sort);
+        }
+
 
         public int GetRecordCount(Dictionary<string, object> condition)
         {
