@@ -156,14 +156,18 @@ namespace CalbeRio.Tests
             site.Call(inst, "Position", "Delete", "ID=" + position);
         }
 
-        private HttpWebResponse Visit(CookieContainer visitor, int ad, string redirect)
+        private int Visit(CookieContainer visitor, int ad, string redirect)
         {
             var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + site.Port + "/calberio.aspx?Action=Ad&InstanceID=" + inst
                 + "&Lang=CHS&ID=" + ad + "&Redirect=" + Uri.EscapeDataString(redirect));
             request.CookieContainer = visitor;
             request.AllowAutoRedirect = false;
-            request.UserAgent = "Mozilla/5.0 (X11; Linux x86_64) Firefox/115.0";
-            return (HttpWebResponse)request.GetResponse();
+            request.UserAgent = "Mozilla/5.0 (X11; U; Linux i686; en-US; rv:1.9.0.1) Gecko/2008070206 Firefox/3.0.1";
+            using (var response = (HttpWebResponse)request.GetResponse())
+            {
+                Assert.Equal(redirect, response.Headers["Location"]);
+                return (int)response.StatusCode;
+            }
         }
 
         [Fact]
@@ -175,19 +179,17 @@ namespace CalbeRio.Tests
             int ad = AddAd(positionGuid, "Clickable", "http://example.com/target");
 
             var visitor = new CookieContainer();
-            using (var response = Visit(visitor, ad, "http://example.com/target"))
-            {
-                Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-                Assert.Equal("http://example.com/target", response.Headers["Location"]);
-            }
-            using (Visit(visitor, ad, "http://example.com/target")) { }
-
+            Assert.Equal(302, Visit(visitor, ad, "http://example.com/target"));
+            Visit(visitor, ad, "http://example.com/target");
+            Assert.Single(site.List(inst, "Click", Q("P1330_6_62=" + ad)));
+            Visit(new CookieContainer(), ad, "http://example.com/target");
             var clicks = site.List(inst, "Click", Q("P1330_6_62=" + ad));
-            Assert.Single(clicks);
+            Assert.Equal(2, clicks.Count);
             Assert.Equal("Linux", clicks[0]["P1330_6_59"]);
             Assert.Equal("Clickable", clicks[0]["P1330_6_63"]);
+            Assert.Equal("Click here", clicks[0]["P1330_6_66"]);
 
-            site.Call(inst, "Click", "Delete", "ID=" + clicks[0]["P1330_6_54"]);
+            site.Call(inst, "Click", "Delete", "ID=" + clicks[0]["P1330_6_54"] + "|" + clicks[1]["P1330_6_54"]);
             Assert.Empty(site.List(inst, "Click", Q("P1330_6_62=" + ad)));
             site.Call(inst, "Ad", "Delete", "ID=" + ad);
             site.Call(inst, "Position", "Delete", "ID=" + position);
@@ -223,34 +225,43 @@ namespace CalbeRio.Tests
         }
 
         [Fact]
-        public void InstanceConfig_settings_rebuild_and_cache_files()
+        public void InstanceConfig_rebuilds_positions_from_templates_and_writes_the_cache_files()
         {
             site.Login();
-            site.Call(inst, "InstanceConfig", "SetBasicSettings", null, Site.Form("TypeCacheFile", "/cache/adtest_type.js", "AdCacheFile", "/cache/adtest_ad.js"));
-
             int stale = AddPosition(Guid.NewGuid().ToString(), "Stale");
+            string folder = Path.Combine(site.Root, "template/adtest");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "template.config"), "<configuration><ID>{" + Guid.NewGuid() + "}</ID><Name>Ad test</Name></configuration>");
+            string guid = Guid.NewGuid().ToString();
+            File.WriteAllText(Path.Combine(folder, "index.dwt.aspx"), "<!-- TemplateBeginEditable name=\"广告位：Top\" --><ali:Ad Guid=\"{" + guid
+                + "}\"><a href=\"http://example.com/top\"><img src=\"<%=ImagePath%>top.gif\" alt=\"Top\" style=\"width:468px;height:60px\" /></a></ali:Ad><!-- TemplateEndEditable -->");
+            string instanceGuid = site.List(0, "Instance").Find(r => (int)r["P1810_3_56"] == inst)["P1810_3_55"].ToString();
+            site.Call(0, "Channel", "Add", null, Site.Form("Name", "Ad test", "Path", "/adtest/", "Lang", "CHS", "TemplatePath", "adtest/", "SkinPath", "adtest/default/", "InstanceID", instanceGuid));
+
             site.Call(inst, "InstanceConfig", "Rebuild");
+            var top = site.List(inst, "Position").Find(r => r["P1330_4_10"].ToString() == guid);
+            Assert.Equal("Top", top["P1330_4_13"]);
+            Assert.Equal("269aa864-f5c4-492f-aabe-b531cb063b52", top["P1330_4_12"].ToString().ToLower());
+            Assert.Equal(468, top["P1330_4_14"]);
+            Assert.Equal("http://example.com/top", top["P1330_4_19"]);
             Assert.Contains(site.List(inst, "Position", Q("P1330_4_23=true")), r => (int)r["P1330_4_11"] == stale);
 
-            int type = AddType("Banner");
-            string typeGuid = TypeGuid(type);
-            int position = AddPosition(typeGuid, "Live");
-            string positionGuid = Row("Position", "P1330_4_11", position)["P1330_4_10"].ToString();
-            int ad = AddAd(positionGuid, "Live ad", "http://example.com/live");
+            site.Call(inst, "Type", "Add", null, Site.Form("ID", "269AA864-F5C4-492F-AABE-B531CB063B52", "Name", "Image", "InvokeCode", "document.write(options.Titles[0]);"));
+            int position = (int)top["P1330_4_11"];
+            int ad = AddAd(guid, "Live ad", "http://example.com/live");
             site.Call(inst, "Ad", "Check", "ID=" + ad);
-
+            site.Call(inst, "InstanceConfig", "SetBasicSettings", null, Site.Form("TypeCacheFile", "/cache/adtest_type.js", "AdCacheFile", "/cache/adtest_ad.js"));
             site.Call(inst, "InstanceConfig", "GenerateCacheFile");
-            string types = File.ReadAllText(Path.Combine(site.Root, "cache/adtest_type.js"));
-            Assert.Contains("function T" + typeGuid.Replace("-", ""), types);
+            Assert.Contains("function T269aa864f5c4492faabeb531cb063b52(", File.ReadAllText(Path.Combine(site.Root, "cache/adtest_type.js")));
             string ads = File.ReadAllText(Path.Combine(site.Root, "cache/adtest_ad.js"));
-            Assert.Contains("function P" + position + "()", ads);
-            Assert.Contains("Live ad", ads);
-            Assert.Contains("Action=Ad&InstanceID=" + inst + "&Lang=CHS&ID=" + ad, ads);
+            Assert.Contains("function P" + position + "(){new T269aa864f5c4492faabeb531cb063b52({Widths:[468],Heights:[60],", ads);
+            Assert.Contains("Titles:[\"Live ad\"]", ads);
+            Assert.Contains("calberio.aspx?Action=Ad&InstanceID=" + inst + "&Lang=CHS&ID=" + ad + "&Redirect=", ads);
             Assert.DoesNotContain("function P" + stale + "()", ads);
 
             site.Call(inst, "Ad", "Delete", "ID=" + ad);
             site.Call(inst, "Position", "Delete", "ID=" + position + "|" + stale);
-            site.Call(inst, "Type", "Delete", "ID=" + type);
+            site.Call(inst, "Type", "Delete", "ID=" + site.Call(inst, "Type", "GetInnerIDFromGuid", "ID=269AA864-F5C4-492F-AABE-B531CB063B52"));
         }
     }
 }
