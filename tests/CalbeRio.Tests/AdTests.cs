@@ -156,6 +156,34 @@ namespace CalbeRio.Tests
             site.Call(inst, "Position", "Delete", "ID=" + position);
         }
 
+        [Fact]
+        public void A_self_limited_administrator_sees_and_changes_only_the_ads_it_created()
+        {
+            site.Login();
+            string name = "adlimited" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            site.Call(0, "Admin", "Add", null, Site.Form("Name", name, "Password", "secret12", "Email", name + "@localhost", "HasSelfLimitation", "true"));
+            int position = AddPosition(Guid.NewGuid().ToString(), "Limited");
+            string positionGuid = Row("Position", "P1330_4_11", position)["P1330_4_10"].ToString();
+            int others = AddAd(positionGuid, "By admin", "http://example.com/a");
+            try
+            {
+                site.Login(name, "secret12");
+                int own = AddAd(positionGuid, "By " + name, "http://example.com/b");
+                var seen = site.List(inst, "Ad", Q("P1330_5_30=" + positionGuid));
+                Assert.Equal(own, (int)Assert.Single(seen)["P1330_5_29"]);
+                site.Call(inst, "Ad", "Modify", "ID=" + others, Site.Form("Title", "Changed"));
+            }
+            finally
+            {
+                site.Login();
+            }
+            var all = site.List(inst, "Ad", Q("P1330_5_30=" + positionGuid));
+            Assert.Equal(2, all.Count);
+            Assert.Equal("By admin", all.Find(r => (int)r["P1330_5_29"] == others)["P1330_5_31"]);
+            site.Call(inst, "Ad", "Delete", "ID=" + all[0]["P1330_5_29"] + "|" + all[1]["P1330_5_29"]);
+            site.Call(inst, "Position", "Delete", "ID=" + position);
+        }
+
         private int Visit(CookieContainer visitor, int ad, string redirect)
         {
             var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + site.Port + "/calberio.aspx?Action=Ad&InstanceID=" + inst
