@@ -264,7 +264,7 @@ namespace CalbeRio.Tests
             File.WriteAllText(Path.Combine(folder, "index.dwt.aspx"), "<!-- TemplateBeginEditable name=\"广告位：Top\" --><ali:Ad Guid=\"{" + guid
                 + "}\"><a href=\"http://example.com/top\"><img src=\"<%=ImagePath%>top.gif\" alt=\"Top\" style=\"width:468px;height:60px\" /></a></ali:Ad><!-- TemplateEndEditable -->");
             string instanceGuid = site.List(0, "Instance").Find(r => (int)r["P1810_3_56"] == inst)["P1810_3_55"].ToString();
-            site.Call(0, "Channel", "Add", null, Site.Form("Name", "Ad test", "Path", "/adtest/", "Lang", "CHS", "TemplatePath", "adtest/", "SkinPath", "adtest/default/", "InstanceID", instanceGuid));
+            string channel = (string)site.Call(0, "Channel", "Add", null, Site.Form("Name", "Ad test", "Path", "/adtest/", "Lang", "CHS", "TemplatePath", "adtest/", "SkinPath", "adtest/default/", "InstanceID", instanceGuid));
 
             site.Call(inst, "InstanceConfig", "Rebuild");
             var top = site.List(inst, "Position").Find(r => r["P1330_4_10"].ToString() == guid);
@@ -290,6 +290,7 @@ namespace CalbeRio.Tests
             site.Call(inst, "Ad", "Delete", "ID=" + ad);
             site.Call(inst, "Position", "Delete", "ID=" + position + "|" + stale);
             site.Call(inst, "Type", "Delete", "ID=" + site.Call(inst, "Type", "GetInnerIDFromGuid", "ID=269AA864-F5C4-492F-AABE-B531CB063B52"));
+            site.Call(0, "Channel", "Delete", "ID=" + site.Call(0, "Channel", "GetInnerIDFromGuid", "ID=" + channel));
         }
     }
 }
