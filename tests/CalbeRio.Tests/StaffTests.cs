@@ -116,6 +116,15 @@ namespace CalbeRio.Tests
             Assert.True(File.Exists(Path.Combine(site.Root, "calberio.config")));
         }
 
+        [Fact]
+        public void StaffJobsNeedARight()
+        {
+            Assert.Throws<JobException>(() => site.Login("nobody", "wrong"));
+            Assert.Equal("lang_no_right", Assert.Throws<JobException>(() => site.Call(inst, "Staff", "List")).Message);
+            Assert.Equal("lang_no_right", Assert.Throws<JobException>(() => site.Call(inst, "Nation", "Add", null, Site.Form("Name", "X"))).Message);
+            site.Login();
+        }
+
         private Dictionary<string, object> Row(int id)
         {
             return site.List(inst, "Staff").SingleOrDefault(r => (int)r["P1848_5_25"] == id);
