@@ -19,13 +19,13 @@ namespace CalbeRio.Tests
             inst = site.InstanceOf("ElleRex.StaffModule");
         }
 
-        // Object name, then its P-names: ID, InnerID, Name, Sort.
+        // Object name, then the P-name of its Name.
         [Theory]
-        [InlineData("Nation", "P1848_1_12", "P1848_1_13", "P1848_1_14", "P1848_1_15")]
-        [InlineData("Party", "P1848_2_7", "P1848_2_8", "P1848_2_9", "P1848_2_10")]
-        [InlineData("Degree", "P1848_3_2", "P1848_3_3", "P1848_3_4", "P1848_3_5")]
-        [InlineData("Department", "P1848_4_17", "P1848_4_18", "P1848_4_20", "P1848_4_21")]
-        public void LookupAddModifyMoveDelete(string obj, string pID, string pInner, string pName, string pSort)
+        [InlineData("Nation", "P1848_1_14")]
+        [InlineData("Party", "P1848_2_9")]
+        [InlineData("Degree", "P1848_3_4")]
+        [InlineData("Department", "P1848_4_20")]
+        public void LookupAddModifyMoveDelete(string obj, string pName)
         {
             var ids = new List<int>();
             foreach (string name in new[] { "A", "B", "C" })
@@ -107,12 +107,15 @@ namespace CalbeRio.Tests
         }
 
         [Fact]
-        public void StaffDeleteLeavesFilesOutsideItsDataFolder()
+        public void StaffDeleteTakesSeveralAndLeavesFilesOutsideItsDataFolder()
         {
-            string guid = (string)site.Call(inst, "Staff", "Add", null, Site.Form("Name", "Han Meimei", "Head", "/calberio.config"));
-            int id = (int)site.Call(inst, "Staff", "GetInnerIDFromGuid", "ID=" + guid);
-            site.Call(inst, "Staff", "Delete", "ID=" + id);
-            Assert.Null(Row(id));
+            string guid1 = (string)site.Call(inst, "Staff", "Add", null, Site.Form("Name", "Han Meimei", "Head", "/calberio.config"));
+            string guid2 = (string)site.Call(inst, "Staff", "Add", null, Site.Form("Name", "Lin Tao"));
+            int id1 = (int)site.Call(inst, "Staff", "GetInnerIDFromGuid", "ID=" + guid1);
+            int id2 = (int)site.Call(inst, "Staff", "GetInnerIDFromGuid", "ID=" + guid2);
+            site.Call(inst, "Staff", "Delete", "ID=" + id1 + "|" + id2);
+            Assert.Null(Row(id1));
+            Assert.Null(Row(id2));
             Assert.True(File.Exists(Path.Combine(site.Root, "calberio.config")));
         }
 
