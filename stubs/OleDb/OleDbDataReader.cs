@@ -30,6 +30,7 @@ namespace System.Data.OleDb
             declTypes = new string[n];
             for (int i = 0; i < n; i++) {
                 names[i] = r.GetName(i);
+                if (hints != null) names[i] = hints.Name(i, names[i]);
                 string decl = null;
                 try { decl = r.GetDataTypeName(i); } catch { }
                 if (String.IsNullOrEmpty(decl) && hints != null) decl = hints.DeclType(i, names[i]);
@@ -59,9 +60,10 @@ namespace System.Data.OleDb
                     else if (t != vt) t = (t == typeof(int) || t == typeof(long) || t == typeof(double)) && (vt == typeof(int) || vt == typeof(long) || vt == typeof(double)) ? typeof(double) : typeof(string);
                 }
                 if (t == null) t = typeof(string);
+                if (t == typeof(string)) t = JetSchema.TextType(rows, i);
                 types[i] = t;
                 foreach (object[] row in rows) {
-                    if (!(row[i] is DBNull) && row[i].GetType() != t) row[i] = t == typeof(string) ? JetFunctions.Str(row[i]) : Convert.ChangeType(row[i], t, CultureInfo.InvariantCulture);
+                    if (!(row[i] is DBNull) && row[i].GetType() != t) row[i] = t == typeof(string) ? JetFunctions.Str(row[i]) : JetSchema.FromStorage(row[i], t);
                 }
             }
         }
