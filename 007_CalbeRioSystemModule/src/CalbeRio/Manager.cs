@@ -391,7 +391,7 @@ namespace CalbeRio
         /// </summary>
         public void InitSystem()
         {
-            _site = null;
+            UpdateSite("Global", null);
             UpdateModules();
             string file = GetConnectionString(0, null);
             file = Regex.Match(file, @"Data Source=([^;]*)", RegexOptions.IgnoreCase).Groups[1].Value;
@@ -564,12 +564,17 @@ namespace CalbeRio
         }
 
         /// <summary>
-        /// 权限：无角色的管理员有全部权限；有角色的管理员按角色的权限（没有时按角色的默认），
+        /// 权限：无角色的管理员有全部权限；有角色的管理员按角色的权限（没有时按角色的默认），访客按无角色的权限，
         /// 再按记录的许可；会员由其模块的实例配置判断
         /// </summary>
         public bool HasRight(string userID, int instanceInnerID, Guid? subInstanceID, string lang, Object objectIDOrName, Object operationIDOrName, Guid recordID)
         {
             Dictionary<string, string> user = User;
+            if (user == null && userID == null)
+            {
+                // 没有登录的访客：按无角色（RoleID为空）的权限
+                user = new Dictionary<string, string> { { "ID", Guid.Empty.ToString() }, { "Namespace", "CalbeRio.SystemModule" }, { "RoleID", Guid.Empty.ToString() } };
+            }
             if (user == null || (userID != null && userID != user["ID"]))
             {
                 return false;
