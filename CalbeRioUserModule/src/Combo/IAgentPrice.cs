@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+namespace CalbeRio.UserModule.Combo
+{
+	/// <summary>
+	/// 套餐代理价类型的Business层接口（没有按编号修改）。
+	/// </summary>
+	public partial interface IAgentPrice : IObject, IDisposable
+	{
+		/// <summary>
+		/// 根据Guid取编号
+		/// </summary>
+		int GetInnerIDFromGuid( Guid guid );
+
+		/// <summary>
+		/// 根据编号取Guid
+		/// </summary>
+		Guid GetGuidFromInnerID( object id );
+
+		/// <summary>
+		/// 取一条记录
+		/// </summary>
+		Dictionary<string, object> Get( object id );
+
+		/// <summary>
+		/// 添加
+		/// </summary>
+		Guid Add( Dictionary<string, object> item );
+
+		/// <summary>
+		/// 按套餐和代理级别修改
+		/// </summary>
+		void Modify( Guid ComboID, Guid levelID, Dictionary<string, object> changes );
+
+		/// <summary>
+		/// 按套餐和代理级别删除
+		/// </summary>
+		void Delete( Guid ComboID, Guid levelID );
+
+		/// <summary>
+		/// 删除
+		/// </summary>
+		void Delete( int id );
+
+		/// <summary>
+		/// 列表
+		/// </summary>
+		DataTable List( int page, int pageSize, string condition, string sort );
+
+		/// <summary>
+		/// 记录数
+		/// </summary>
+		int GetRecordCount( string condition );
+	}
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+
+namespace CalbeRio.UserModule.Dal.Combo
+{
+	/// <summary>
+	/// 数据访问层 IAgentPrice 接口类
+	/// </summary>
+	public partial interface IAgentPrice : IDalBase
+	{
+		#region proto
+
+		/// <summary>
+		/// 按套餐和代理级别修改
+		/// </summary>
+		void Modify( Guid ComboID, Guid levelID, Dictionary<string, object> changes );
+
+		/// <summary>
+		/// 按套餐和代理级别删除
+		/// </summary>
+		void Delete( Guid ComboID, Guid levelID );
+
+		#endregion
+	}
+}
