@@ -301,11 +301,11 @@ namespace ElleRex.GoodsModule.Bll
 
         #region 引用
 
-        private IAddress Dal
+        private ElleRex.GoodsModule.Dal.IAddress Dal
         {
             get
             {
-                return (IAddress)DalBase;
+                return (ElleRex.GoodsModule.Dal.IAddress)DalBase;
             }
         }
 

@@ -303,11 +303,11 @@ namespace ElleRex.GoodsModule.Bll
 
         #region 引用
 
-        private ICollect Dal
+        private ElleRex.GoodsModule.Dal.ICollect Dal
         {
             get
             {
-                return (ICollect)DalBase;
+                return (ElleRex.GoodsModule.Dal.ICollect)DalBase;
             }
         }
 

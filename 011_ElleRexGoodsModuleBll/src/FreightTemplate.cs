@@ -306,11 +306,11 @@ namespace ElleRex.GoodsModule.Bll
 
         #region 引用
 
-        private IFreightTemplate Dal
+        private ElleRex.GoodsModule.Dal.IFreightTemplate Dal
         {
             get
             {
-                return (IFreightTemplate)DalBase;
+                return (ElleRex.GoodsModule.Dal.IFreightTemplate)DalBase;
             }
         }
 

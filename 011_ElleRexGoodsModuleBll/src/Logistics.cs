@@ -239,11 +239,11 @@ namespace ElleRex.GoodsModule.Bll
 
         #region 引用
 
-        private ILogistics Dal
+        private ElleRex.GoodsModule.Dal.ILogistics Dal
         {
             get
             {
-                return (ILogistics)DalBase;
+                return (ElleRex.GoodsModule.Dal.ILogistics)DalBase;
             }
         }
 

@@ -1573,9 +1573,9 @@ namespace ElleRex.GoodsModule.Bll
                 /// 获取不带权限验证的业务逻辑对象
                 /// </summary>
                 /// <returns></returns>
-                private ElleRex.GoodsModule.Dal.Order.IDetail Dal
+                private ElleRex.GoodsModule.Dal.Order.Delivery.IDetail Dal
                 {
-                    get { return (ElleRex.GoodsModule.Dal.Order.IDetail)this.DalBase; }
+                    get { return (ElleRex.GoodsModule.Dal.Order.Delivery.IDetail)this.DalBase; }
 
                 }
 

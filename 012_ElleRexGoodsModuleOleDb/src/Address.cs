@@ -106,7 +106,7 @@ namespace ElleRex.GoodsModule.OleDb
 			}
 			
 			Command.Parameters.Clear();
-			item["P1856_23_129"] = "|" + Lang + "|";
+			item["P1856_34_298"] = "|" + Lang + "|";
 			StringBuilder cols = new StringBuilder();
 			StringBuilder vals = new StringBuilder();
 			PrepareParameters(cols, vals, item);

@@ -39,7 +39,7 @@ namespace ElleRex.GoodsModule.OleDb
         public void Add(Dictionary<string, object> item)
         {
             base.Command.Parameters.Clear();
-            item["P1856_23_129"] = "|" + base.Lang + "|";
+            item["P1856_36_323"] = "|" + base.Lang + "|";
             StringBuilder key = new StringBuilder();
             StringBuilder builder2 = new StringBuilder();
             base.PrepareParameters(key, builder2, item);

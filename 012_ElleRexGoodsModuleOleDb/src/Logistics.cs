@@ -93,7 +93,7 @@ namespace ElleRex.GoodsModule.OleDb
 					item["P1856_33_281"] = val;
 			}
 
-			item["P1856_23_129"] = "|" + Lang + "|";
+			item["P1856_33_282"] = "|" + Lang + "|";
 
 
 			StringBuilder cols = new StringBuilder();

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using CalbeRio;
+
+namespace ElleRex.GoodsModule.Dal
+{
+	/// <summary>
+	/// 数据访问层 ISubInstance 接口类
+	/// </summary>
+	public partial interface ISubInstance : IDalBase
+	{
+	}
+}
