@@ -842,8 +842,8 @@ namespace CalbeRio.UserModule.Bll
                 rebateMemo2 = rebateMemo2.Replace("{#2#}",
                    order["P1580_11_110"].ToString());
             }
-            using (User.IMoney money =
-                (User.IMoney)this.Manager.CreateObject(
+            using (IMoney money =
+                (IMoney)this.Manager.CreateObject(
                 "User.Money", this.InstanceID, this.Lang, false))
             {
                 Guid accountID;
@@ -971,8 +971,8 @@ namespace CalbeRio.UserModule.Bll
                 rebateMemo2 = rebateMemo2.Replace("{#2#}",
                    order["P1580_11_110"].ToString());
             }
-            using (User.IMoney money =
-                (User.IMoney)this.Manager.CreateObject(
+            using (IMoney money =
+                (IMoney)this.Manager.CreateObject(
                 "User.Money", this.InstanceID, this.Lang, false))
             {
                 Guid accountID;
@@ -1102,7 +1102,7 @@ namespace CalbeRio.UserModule.Bll
             //计算结束时间
             int timeAmount = Convert.ToInt32(order["P1580_11_243"]);
             DateTime startTime = (DateTime)order["P1580_11_161"];
-            switch ((int)order["P1580_11_159"])
+            switch (Array.IndexOf(new string[] { "", "Minute", "Hour", "Day", "Week", "Month", "Season", "HafeYear", "Year" }, order["P1580_11_159"].ToString()))
             {
                 case 1:
                     startTime = startTime.AddMinutes(-timeAmount);
@@ -1165,7 +1165,7 @@ namespace CalbeRio.UserModule.Bll
                 changes["P1580_11_160"] = startTime;
                 int timeAmount = Convert.ToInt32(order["P1580_11_243"]);
                 DateTime startTimeValue = startTime.Value;
-                switch ((int)order["P1580_11_159"])//P1580_11_159,TimeUnit=所选时长计量单位（分钟、小时、天、周、月、季度、半年、年）；
+                switch (Array.IndexOf(new string[] { "", "Minute", "Hour", "Day", "Week", "Month", "Season", "HafeYear", "Year" }, order["P1580_11_159"].ToString()))//P1580_11_159,TimeUnit=所选时长计量单位（分钟、小时、天、周、月、季度、半年、年）；
                 {
                     case 1:
                         startTimeValue = startTimeValue.AddMinutes(
@@ -1279,8 +1279,8 @@ namespace CalbeRio.UserModule.Bll
                    order["P1580_11_110"].ToString());
             }
             //处理收费
-            using (User.IMoney money =
-                (User.IMoney)this.Manager.CreateObject(
+            using (IMoney money =
+                (IMoney)this.Manager.CreateObject(
                 "User.Money", this.InstanceID, this.Lang, false))
             {
                 Guid accountID;

@@ -824,7 +824,7 @@ namespace CalbeRio.UserModule.Bll
 			bool needCheckCode = !string.IsNullOrEmpty(checkCode);
 			if (!needCheckCode)
 			{
-				using (IInstanceConfig instanceConfig = (IInstanceConfig)base.Manager.CreateObject("InstanceConfig", 0, base.Lang, false))
+				using (CalbeRio.SystemModule.IInstanceConfig instanceConfig = (CalbeRio.SystemModule.IInstanceConfig)base.Manager.CreateObject("InstanceConfig", 0, base.Lang, false))
 				{
 					Dictionary<string, string> basicSettings = instanceConfig.GetBasicSettings();
 					needCheckCode = Convert.ToBoolean(basicSettings["P1810_1_402"]);
@@ -868,7 +868,7 @@ namespace CalbeRio.UserModule.Bll
 			bool needCheckCode = !string.IsNullOrEmpty(checkCode);
 			if (!needCheckCode)
 			{
-				using (IInstanceConfig instanceConfig = (IInstanceConfig)base.Manager.CreateObject("InstanceConfig", 0, base.Lang, false))
+				using (CalbeRio.SystemModule.IInstanceConfig instanceConfig = (CalbeRio.SystemModule.IInstanceConfig)base.Manager.CreateObject("InstanceConfig", 0, base.Lang, false))
 				{
 					Dictionary<string, string> basicSettings = instanceConfig.GetBasicSettings();
 					needCheckCode = Convert.ToBoolean(basicSettings["P1810_1_402"]);
