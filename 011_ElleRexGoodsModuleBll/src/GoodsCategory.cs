@@ -6,7 +6,6 @@ using System.IO;
 using CalbeRio;
 using CalbeRio.SystemModule;
 using CalbeRio.UserModule;
-using ElleRex.GoodsModule.Interface;
 
 namespace ElleRex.GoodsModule.Bll
 {

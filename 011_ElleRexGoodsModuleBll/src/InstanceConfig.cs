@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ElleRex.GoodsModule.Interface;
 using System.Xml;
-using CalbeRio.UserModule.Interface.Permission;
 namespace ElleRex.GoodsModule.Bll
 {
     public class InstanceConfig : CalbeRio.XmlObjectBase, IInstanceConfig, CalbeRio.IObject, IDisposable

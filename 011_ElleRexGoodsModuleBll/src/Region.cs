@@ -4,7 +4,6 @@ using System.Data;
 using System.Collections.Generic;
 
 using CalbeRio;
-using CalbeRio.Util;
 using CalbeRio.SystemModule;
 using CalbeRio.UserModule;
 using ElleRex.GoodsModule.Dal;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using CalbeRio;
 using CalbeRio.SystemModule;
-using CalbeRio.Util;
 using ElleRex.GoodsModule.Dal;
 
 namespace ElleRex.GoodsModule.Bll
