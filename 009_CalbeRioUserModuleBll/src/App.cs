@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CalbeRio.SystemModule.Interface;
 using System.Data;
 using CalbeRio.UserModule.Dal;
 using System.Linq.Expressions;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.OleDb;
 using System.Text;
 using CalbeRio;
-using CalbeRio.Data;
 using CalbeRio.SystemModule.Dal;
 using CalbeRio.UserModule.Dal;
 using CalbeRio.UserModule.Dal.Product;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using System.Text;
-using CalbeRio.SystemModule.Interface;
 using CalbeRio.UserModule.Dal;
 
 namespace CalbeRio.UserModule.OleDb
