@@ -43,7 +43,7 @@ namespace CalbeRio
             {
                 if (_manager == null)
                 {
-                    _manager = HttpContext.Current != null ? (IManager)HttpContext.Current.Application["Manager"] : CalbeRio.Manager.Current;
+                    _manager = HttpContext.Current != null ? ((IManager)HttpContext.Current.Application["Manager"] ?? CalbeRio.Manager.Current) : CalbeRio.Manager.Current;
                 }
                 return _manager;
             }
