@@ -37,6 +37,7 @@ namespace CalbeRio.Tests
             for (int i = 0; ; i++)
             {
                 try { Get("calberio.aspx?Action=Service&InstanceID=0&Object=Language&Operation=List"); break; }
+                catch (JobException) { break; }
                 catch (Exception) { if (i > 120) throw; System.Threading.Thread.Sleep(1000); }
             }
         }
@@ -58,7 +59,8 @@ namespace CalbeRio.Tests
         public object Call(int instanceID, string obj, string operation, string query = null, string form = null)
         {
             string url = "calberio.aspx?Action=Service&InstanceID=" + instanceID + "&Object=" + obj + "&Operation=" + operation + (query == null ? "" : "&" + query);
-            return new JavaScriptSerializer().DeserializeObject(Send(url, form, null, null));
+            string text = Send(url, form, null, null);
+            return text == "null" ? null : new JavaScriptSerializer().DeserializeObject(text);
         }
 
         /// <summary>The rows of a List answer.</summary>
@@ -89,6 +91,33 @@ namespace CalbeRio.Tests
             body.Write(tail, 0, tail.Length);
             string url = "calberio.aspx?Action=Upload&InstanceID=" + instanceID + "&Object=" + obj + "&Operation=" + operation + (query == null ? "" : "&" + query);
             return Send(url, null, body.ToArray(), "multipart/form-data; boundary=" + boundary);
+        }
+
+        /// <summary>The tables of the site's database (for rules about its schema).</summary>
+        public List<string> Tables()
+        {
+            return Query("SELECT name FROM sqlite_master WHERE type='table'", 0);
+        }
+
+        public List<string> Columns(string table)
+        {
+            return Query("PRAGMA table_info(\"" + table + "\")", 1);
+        }
+
+        private List<string> Query(string sql, int column)
+        {
+            var result = new List<string>();
+            using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(Root, "data", "system.config")))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = sql;
+                    using (var reader = command.ExecuteReader())
+                        while (reader.Read()) result.Add(reader.GetString(column));
+                }
+            }
+            return result;
         }
 
         public string Get(string url) { return Send(url, null, null, null); }
