@@ -47,7 +47,7 @@ namespace CalbeRio.Tests
             Call("Goods", "Modify", "ID=" + inner, "Name", "Green tea");
             foreach (string op in new[] { "Release", "Recommend", "Hold", "Recycle", "Recover", "IncrementHitCount", "IncrementUp", "IncrementDown" })
                 Call("Goods", op, "ID=" + inner);
-            Call("Goods", "Replace", null, "Property", "P1856_2_30", "From", "Green", "To", "Black");
+            Call("Goods", "Replace", null, "Property", "Name", "From", "Green", "To", "Black");
             var row = Row("Goods", "P1856_2_24", id);
             Assert.Equal("Black tea", row["P1856_2_30"]);
             Assert.Equal(true, row["P1856_2_63"]);
@@ -201,7 +201,7 @@ namespace CalbeRio.Tests
 
             string goods = Add("Goods", "No", "O" + DateTime.Now.Ticks, "Name", "Mug", "Stock", "10");
             string order = Add("Order", "Title", "Mugs", "UserID", user, "UserName", "m", "Sum", "30", "Price", "30");
-            int orderInner = Inner("Order", order);
+            int orderInner = Convert.ToInt32(Row("Order", "P1856_13_155", order)["P1856_13_156"]);
             Call("Order", "Modify", "ID=" + orderInner, "ReceiverName", "Li");
             string detail = Add("Order.Detail", "OrderID", order, "GoodsID", goods, "GoodsNo", "x", "Name", "Mug", "Price", "10", "Amount", "3");
             Call("Order", "Accept", "ID=" + orderInner);
@@ -211,7 +211,7 @@ namespace CalbeRio.Tests
             Assert.Equal(30m, Convert.ToDecimal(row["P1856_13_208"]));
 
             string second = Add("Order", "Title", "More", "UserID", user, "Sum", "80");
-            var refused = Assert.Throws<JobException>(() => Call("Order", "Pay", "ID=" + Inner("Order", second)));
+            var refused = Assert.Throws<JobException>(() => Call("Order", "Pay", "ID=" + Row("Order", "P1856_13_155", second)["P1856_13_156"]));
             Assert.Equal("lang_user_money_not_enough", refused.Message);
 
             Call("Order", "Deliver", "ID=" + orderInner);
@@ -245,7 +245,7 @@ namespace CalbeRio.Tests
             Call("Comment", "Reply", "ID=" + commentInner, "Reply", "Thanks");
             Assert.Equal("Thanks", Rows("Comment", "P1856_22_376={" + comment + "}").Single()["P1856_22_232"]);
             Call("Comment", "Delete", "ID=" + commentInner);
-            Call("Order.Detail", "SetFile", "ID=" + Inner("Order.Detail", detail), "Auto", "false", "File", "/f.zip");
+            Call("Order.Detail", "SetFile", "ID=" + Row("Order.Detail", "P1856_30_209", detail)["P1856_30_210"], "Auto", "false", "File", "/f.zip");
             Call("Order.Detail", "Delete", "OrderID=" + order + "&GoodsID=" + goods);
             Call("Order", "Delete", "ID=" + orderInner);
             Assert.Empty(Rows("Order", "P1856_13_155={" + order + "}"));
