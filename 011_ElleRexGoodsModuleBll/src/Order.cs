@@ -782,7 +782,9 @@ namespace ElleRex.GoodsModule.Bll
                                 }
                             }
                         }
+                        item.Clear();
                         item["P1856_30_227"] = file;
+                        detail.Modify((int)row["P1856_30_210"], item);
                     }
                     else
                     {
@@ -860,7 +862,7 @@ namespace ElleRex.GoodsModule.Bll
                         using (ElleRex.GoodsModule.Goods.ICard card = (ElleRex.GoodsModule.Goods.ICard)this.Manager.CreateObject("Card", this.InstanceID, this.Lang, false))
                         {
                             //拿这批卡密
-                            DataTable cardTbl = card.List(1, 1, "P1856_12_257=" + row["P1856_30_213"] + " and P1856_12_260 IS NULL", "P1856_12_256 ASC");
+                            DataTable cardTbl = card.List(1, 1, "P1856_12_257=" + row["P1856_30_213"] + " and P1856_12_260=" + row["P1856_30_209"], "P1856_12_256 ASC");
                             if (cardTbl.Rows.Count > 0)
                             {
                                 //释放
