@@ -250,5 +250,19 @@ namespace CalbeRio.Tests
             Call("Order", "Delete", "ID=" + orderInner);
             Assert.Empty(Rows("Order", "P1856_13_155={" + order + "}"));
         }
+
+        [Fact]
+        public void Card_Is_Taken_On_Deliver_And_Released_On_Return()
+        {
+            string goods = Add("Goods", "No", "K" + DateTime.Now.Ticks, "Name", "Game card");
+            string card = Add("Card", "GoodsID", goods, "Name", "Card", "Content", "K-1");
+            string order = Add("Order", "Title", "Card", "UserID", Guid.NewGuid().ToString(), "Sum", "1");
+            string detail = Add("Order.Detail", "OrderID", order, "GoodsID", goods, "GoodsNo", "k", "Name", "Card", "Price", "1", "Amount", "1", "Kind", "Card");
+            string id = "ID=" + Row("Order", "P1856_13_155", order)["P1856_13_156"];
+            Call("Order", "Deliver", id);
+            Assert.Equal(detail, Row("Card", "P1856_12_255", card)["P1856_12_260"]);
+            Call("Order", "Return", id);
+            Assert.Equal(Guid.Empty.ToString(), Row("Card", "P1856_12_255", card)["P1856_12_260"]);
+        }
     }
 }
