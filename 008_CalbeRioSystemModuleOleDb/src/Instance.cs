@@ -137,7 +137,7 @@ namespace CalbeRio.SystemModule.OleDb {
 
             //根据创建（，初始化）单例模块对象信息
             String ns = String.Empty;
-            using (IModule module = (IModule)Manager.CreateObject("Module", 0, Lang)) {
+            using (IModule module = (IModule)Manager.CreateObject("Module", 0, Lang, false)) {
                 Dictionary<String, Object> dic = new Dictionary<String, Object>();
                 dic["P1810_5_110"] = item["P1810_3_57"];
                 DataTable dtModule = module.List(1, 1, dic, null);

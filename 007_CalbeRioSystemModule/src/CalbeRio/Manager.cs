@@ -477,7 +477,7 @@ namespace CalbeRio
                     modules = module.List(-1, -1, "P1810_5_116=" + other.GetAttribute("Module"), null);
                 }
                 Dictionary<string, object> item4 = new Dictionary<string, object>();
-                item4["P1810_3_57"] = modules.Rows[0]["P1810_5_110"];
+                item4["P1810_3_57"] = modules.Select("P1810_5_116='" + other.GetAttribute("Module") + "'")[0]["P1810_5_110"];
                 item4["P1810_3_58"] = other.GetAttribute("Name");
                 item4["P1810_3_452"] = other.GetAttribute("IsMultiUser") == "true";
                 Add("Instance", item4, ab);
