@@ -16,7 +16,7 @@ namespace CalbeRio.Lib.SystemModule.Privilege {
         protected override void OnLoad(EventArgs e) {
             DataRow instanceRow = Manager.Instances.Select("P1810_3_55='" + CurrentInstanceID + "'")[0];
 
-            using (IObject obj = (IObject)Manager.CreateObject("Module.Object", 0, ContentLang, false)) {
+            using (CalbeRio.SystemModule.Module.IObject obj = (CalbeRio.SystemModule.Module.IObject)Manager.CreateObject("Module.Object", 0, ContentLang, false)) {
                 Dictionary<String, Object> condition1 = new Dictionary<String, Object>() {
                 { "P1810_6_105", instanceRow["P1810_5_116"] }
             };
