@@ -4,8 +4,6 @@ using System.Data;
 using System.Web;
 using System.Security.Cryptography;
 using CalbeRio;
-using CalbeRio.SystemModule.Interface;
-using ElleRex.ShopModule.Interface;
 using ElleRex.ShopModule.Dal;
 
 namespace ElleRex.ShopModule.Bll

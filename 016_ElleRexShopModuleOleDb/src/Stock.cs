@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using CalbeRio.SystemModule.Interface;
-using ElleRex.ShopModule.Interface;
 namespace ElleRex.ShopModule.OleDb
 {
     /// <summary>
