@@ -279,7 +279,7 @@ namespace ElleRex.ShopModule.Bll
                 ValidateRight("Modify", guid);
             }
 
-            if (!(changes["P1758_6_99"] is Guid))
+            if (changes.ContainsKey("P1758_6_99") && !(changes["P1758_6_99"] is Guid))
             {
                 changes["P1758_6_99"] = new Guid(changes["P1758_6_99"].ToString());
             }

@@ -286,7 +286,7 @@ namespace ElleRex.ShopModule.Bll
             }
 
 
-            if (!(changes["P1758_2_23"] is Guid))
+            if (changes.ContainsKey("P1758_2_23") && !(changes["P1758_2_23"] is Guid))
             {
                 changes["P1758_2_23"] = new Guid(changes["P1758_2_23"].ToString());
             }
