@@ -18,7 +18,7 @@ namespace CalbeRio.Tests
 
         private void Login()
         {
-            Login();
+            site.Login();
             shop = site.InstanceOf("ElleRex.ShopModule");
         }
 
