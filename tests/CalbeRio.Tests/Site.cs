@@ -27,6 +27,7 @@ namespace CalbeRio.Tests
         {
             Root = Path.Combine(Path.GetTempPath(), "calberio-" + Guid.NewGuid().ToString("N"));
             Copy(Path.Combine(Repo, "web"), Root);
+            foreach (string f in Directory.GetFiles(Path.Combine(Root, "data"), "*", SearchOption.AllDirectories)) File.Delete(f);
             Port = FreePort();
             var info = new ProcessStartInfo("bash", "\"" + Path.Combine(Repo, "start.sh") + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
             info.EnvironmentVariables["WEB_ROOT"] = Root;
@@ -36,6 +37,7 @@ namespace CalbeRio.Tests
             for (int i = 0; ; i++)
             {
                 try { Get("calberio.aspx?Action=Service&InstanceID=0&Object=Language&Operation=List"); break; }
+                catch (JobException) { break; }
                 catch (Exception) { if (i > 120) throw; System.Threading.Thread.Sleep(1000); }
             }
         }
@@ -43,15 +45,22 @@ namespace CalbeRio.Tests
         /// <summary>The administrator's login, as README gives it.</summary>
         public void Login(string name = "admin", string password = "admin888")
         {
-            _cookies = new CookieContainer();
+            Logout();
             Call(0, "Admin", "Login", null, "Name=" + name + "&Password=" + password + "&Minutes=60");
+        }
+
+        /// <summary>Forgets the session, as a new browser would.</summary>
+        public void Logout()
+        {
+            _cookies = new CookieContainer();
         }
 
         /// <summary>Calls a job; throws JobException on a status 500 answer.</summary>
         public object Call(int instanceID, string obj, string operation, string query = null, string form = null)
         {
             string url = "calberio.aspx?Action=Service&InstanceID=" + instanceID + "&Object=" + obj + "&Operation=" + operation + (query == null ? "" : "&" + query);
-            return new JavaScriptSerializer().DeserializeObject(Send(url, form, null, null));
+            string text = Send(url, form, null, null);
+            return text == "null" ? null : new JavaScriptSerializer().DeserializeObject(text);
         }
 
         /// <summary>The rows of a List answer.</summary>

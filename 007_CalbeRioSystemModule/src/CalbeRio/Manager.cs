@@ -198,6 +198,9 @@ namespace CalbeRio
         public DataTable Properties { get { return _properties; } }
         public DataTable Roles { get { return _roles; } }
 
+        /// <summary>重写规则（calberio.aspx?/路径使用）</summary>
+        public DataTable Rewrites { get { return _rewrites; } }
+
         public Dictionary<string, string> Site
         {
             get
@@ -477,7 +480,7 @@ namespace CalbeRio
                     modules = module.List(-1, -1, "P1810_5_116=" + other.GetAttribute("Module"), null);
                 }
                 Dictionary<string, object> item4 = new Dictionary<string, object>();
-                item4["P1810_3_57"] = modules.Rows[0]["P1810_5_110"];
+                item4["P1810_3_57"] = modules.Select("P1810_5_116='" + other.GetAttribute("Module") + "'")[0]["P1810_5_110"];
                 item4["P1810_3_58"] = other.GetAttribute("Name");
                 item4["P1810_3_452"] = other.GetAttribute("IsMultiUser") == "true";
                 Add("Instance", item4, ab);
