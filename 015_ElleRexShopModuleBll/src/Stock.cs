@@ -265,6 +265,10 @@ namespace ElleRex.ShopModule.Bll
                     item["P1758_6_113"] = DBNull.Value;
                 }
             }
+            else
+            {
+                item["P1758_6_113"] = DBNull.Value;
+            }
 
             this.Dal.Add(item);
 
