@@ -40,7 +40,7 @@ namespace System.Data.OleDb
             }
             string dir = Path.GetDirectoryName(Path.GetFullPath(dataSource));
             if (!String.IsNullOrEmpty(dir) && !Directory.Exists(dir)) Directory.CreateDirectory(dir);
-            SqliteConnection con = new SqliteConnection("Data Source=" + dataSource + ";Version=3");
+            SqliteConnection con = new SqliteConnection("Data Source=" + dataSource + ";Version=3;Enlist=N");
             con.Open();
             using (SqliteCommand cmd = con.CreateCommand()) {
                 cmd.CommandText = "PRAGMA busy_timeout=30000";
@@ -76,6 +76,7 @@ namespace System.Data.OleDb
             Prepared p = new Prepared();
             List<int> order = new List<int>();
             p.Tokens = JetSql.Xlate(toks);
+            JetSchema.Coerce(con, p.Tokens);
             p.Sql = JetSql.Emit(p.Tokens, order);
             int count = parameters == null ? 0 : parameters.Count;
             if (order.Count > count) throw new OleDbException("No value given for one or more required parameters.", null);
@@ -208,7 +209,7 @@ namespace System.Data.OleDb
             JetColumn c = new JetColumn();
             c.Name = NameOf(def[start]);
             int i = start + 1;
-            string type = "TEXT";
+            string type = "";
             Tok size = null;
             if (i < def.Count && def[i].Kind == TK.Word && !IsColumnAttr(def[i].Upper)) {
                 type = def[i].Upper;
@@ -304,6 +305,9 @@ namespace System.Data.OleDb
                 case "BINARY": case "VARBINARY": case "LONGBINARY": case "IMAGE": case "OLEOBJECT": case "GENERAL":
                     c.SqlType = "BLOB";
                     break;
+                case "":
+                    c.SqlType = "";
+                    break;
                 default:
                     c.SqlType = type + (args == "" ? "" : "(" + args + ")");
                     break;
@@ -312,7 +316,7 @@ namespace System.Data.OleDb
 
         static string ColumnSql(JetColumn c, bool identityIsKey, bool forAlter)
         {
-            StringBuilder sb = new StringBuilder(JetSql.Quote(c.Name) + " " + c.SqlType);
+            StringBuilder sb = new StringBuilder(JetSql.Quote(c.Name) + (c.SqlType == "" ? "" : " " + c.SqlType));
             if (c.Identity && identityIsKey && !forAlter) sb.Append(" PRIMARY KEY AUTOINCREMENT");
             if (c.NotNull && !(forAlter && c.Default == null)) sb.Append(" NOT NULL");
             if (c.Default != null) sb.Append(" DEFAULT " + c.Default);
@@ -489,7 +493,18 @@ namespace System.Data.OleDb
                 if (toks[i].Is("COLUMN")) i++;
                 foreach (List<Tok> def in SplitComma(toks.GetRange(i, toks.Count - i))) {
                     JetColumn c = ParseColumn(def, 0);
+                    string dflt = null;
+                    if (c.Default != null && c.Default.StartsWith("(")) {
+                        // SQLite adds no column with a non-constant default: new rows get it from a trigger
+                        dflt = c.Default;
+                        c.Default = null;
+                    }
                     Exec(con, "ALTER TABLE " + JetSql.Quote(table) + " ADD COLUMN " + ColumnSql(c, false, true));
+                    if (dflt != null) {
+                        Exec(con, "CREATE TRIGGER " + JetSql.Quote("dflt$" + table + "$" + c.Name) + " AFTER INSERT ON " + JetSql.Quote(table)
+                            + " FOR EACH ROW WHEN NEW." + JetSql.Quote(c.Name) + " IS NULL BEGIN UPDATE " + JetSql.Quote(table) + " SET "
+                            + JetSql.Quote(c.Name) + "=" + dflt + " WHERE rowid=NEW.rowid; END");
+                    }
                     if (c.PrimaryKey) AddConstraint(con, table, "pk_" + c.Name, "PRIMARY KEY", new List<string> { c.Name }, null, null, null, null);
                     else if (c.Unique) AddConstraint(con, table, "uq_" + c.Name, "UNIQUE", new List<string> { c.Name }, null, null, null, null);
                 }
@@ -532,6 +547,7 @@ namespace System.Data.OleDb
                     }
                 }
             }
+            Exec(con, "DROP TRIGGER IF EXISTS " + JetSql.Quote("dflt$" + table + "$" + column));
             Exec(con, "ALTER TABLE " + JetSql.Quote(table) + " DROP COLUMN " + JetSql.Quote(column));
         }
 
