@@ -74,8 +74,10 @@ namespace CalbeRio.Tests
         /// <summary>The InnerID of the seeded instance of a module.</summary>
         public int InstanceOf(string ns)
         {
-            foreach (var row in List(0, "Instance"))
-                if ((string)row["P1810_5_116"] == ns) return (int)row["P1810_3_56"];
+            foreach (var module in List(0, "Module"))
+                if ((string)module["P1810_5_116"] == ns)
+                    foreach (var row in List(0, "Instance"))
+                        if ((string)row["P1810_3_57"] == (string)module["P1810_5_110"]) return (int)row["P1810_3_56"];
             throw new Exception("no instance of " + ns);
         }
 
