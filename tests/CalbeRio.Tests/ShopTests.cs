@@ -118,11 +118,11 @@ namespace CalbeRio.Tests
             string no = "G-" + Guid.NewGuid().ToString("N");
             site.Call(shop, "Stock", "Add", null, Site.Form("ShopID", shopID, "GoodsName", "Rice", "GoodsNo", no, "Price", "10", "Amount", "5", "ExpiredTime", "2030-06-01"));
             site.Call(shop, "Stock", "Add", null, Site.Form("ShopID", shopID, "GoodsName", "Rice", "GoodsNo", no, "Price", "20", "Amount", "3", "ExpiredTime", "2030-01-01"));
-            var rows = site.List(shop, "Stock").Where(r => (string)r["P1758_6_101"] == no).ToList();
-            Assert.Single(rows);
-            Assert.Equal(8, rows[0]["P1758_6_112"]);
-            Assert.Equal(15m, Convert.ToDecimal(rows[0]["P1758_6_111"]));
-            Assert.Contains("2030", Convert.ToString(rows[0]["P1758_6_113"]));
+            site.Call(shop, "Stock", "Add", null, Site.Form("ShopID", shopID, "GoodsName", "Rice", "GoodsNo", no, "Price", "15", "Amount", "2"));
+            var row = site.List(shop, "Stock").Single(r => (string)r["P1758_6_101"] == no);
+            Assert.Equal(10, row["P1758_6_112"]);
+            Assert.Equal(15m, Convert.ToDecimal(row["P1758_6_111"]));
+            Assert.StartsWith("2030-01-01", (string)row["P1758_6_113"]);
         }
 
         [Fact]
