@@ -60,6 +60,15 @@ namespace CalbeRio.Tests
         }
 
         [Fact]
+        public void ShopJobsNeedARight()
+        {
+            Login();
+            site.Logout();
+            Assert.Equal("lang_no_right", Assert.Throws<JobException>(() => site.Call(shop, "Shop", "Add", null, Site.Form("Name", "x"))).Message);
+            Assert.Equal("lang_no_right", Assert.Throws<JobException>(() => site.Call(shop, "StockIn.Detail", "List")).Message);
+        }
+
+        [Fact]
         public void RoleRunsThroughAddModifyDelete()
         {
             Login();
