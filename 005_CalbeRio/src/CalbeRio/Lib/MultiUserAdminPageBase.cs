@@ -108,9 +108,9 @@ namespace CalbeRio.Lib
                         filter = null;
                         foreach (string s in subUserArr)
                         {
-                            // The same entries are cut at ',' here, so arr[1] is read as a role
-                            // number; an entry with no ',' throws an IndexOutOfRangeException.
-                            string[] arr = s.Split(new char[] { ',' });
+                            // Each entry is "userID|role" (as 009 User.cs writes SubUser), so arr[1]
+                            // is the role number.
+                            string[] arr = s.Split(new char[] { '|' });
                             if (dr[userPropName].ToString() == arr[0])
                             {
                                 if (filter != null)
@@ -186,14 +186,12 @@ namespace CalbeRio.Lib
                     u["SubInstancesOf" + InstanceID] = si;
 
                     Manager.AddToUser(u);
-                    // With no rows, si is empty and Split gives one empty string, so the loop
-                    // below then reads sArr[1] from a one-element array.
-                    siArr = si.Split(new char[] { ';' });
+                    siArr = si.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 }
                 else
                 {
                     innerID = user["DefaultSubInstanceInnerIDOf" + InstanceID];
-                    siArr = user["SubInstancesOf" + InstanceID].Split(new char[] { ';' });
+                    siArr = user["SubInstancesOf" + InstanceID].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 }
 
                 DataTable dt = new DataTable();

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="VEditPage" ContentType="application/json" %><%= BuildList(Request.QueryString["PageSize"] ?? "20", Request.QueryString["InstanceID"], Request.QueryString["ObjectID"], Request.QueryString["Condition"], Request.QueryString["Sort"]) %>
