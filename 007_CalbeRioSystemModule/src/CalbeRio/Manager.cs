@@ -338,7 +338,7 @@ namespace CalbeRio
                         {
                             row[column.ColumnName] = channel[column];
                         }
-                        DataRow[] template = templates == null ? new DataRow[0] : templates.Select("P1810_11_378='" + channel["P1810_9_143"].ToString().Replace("'", "''") + "'");
+                        DataRow[] template = templates == null ? new DataRow[0] : templates.Select("P1810_11_186='" + channel["P1810_9_143"].ToString().Replace("'", "''") + "'");
                         row["P1810_11_418"] = template.Length > 0 && (bool)template[0]["P1810_11_418"];
                     }
                     result.Rows.Add(row);
