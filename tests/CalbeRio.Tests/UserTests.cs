@@ -20,12 +20,7 @@ namespace CalbeRio.Tests
         private readonly Site _site;
         private readonly int _u;
 
-        public UserTests(Site site)
-        {
-            _site = site;
-            _site.Login();
-            _u = site.InstanceOf("CalbeRio.UserModule");
-        }
+        public UserTests(Site site) { _site = site; _site.Login(); _u = site.InstanceOf("CalbeRio.UserModule"); }
 
         private object Call(string obj, string op, string query = null, string form = null) { return _site.Call(_u, obj, op, query, form); }
         private List<Dictionary<string, object>> Rows(string obj, string condition) { return _site.List(_u, obj, "Condition=" + HttpUtility.UrlEncode(condition)); }
@@ -33,23 +28,10 @@ namespace CalbeRio.Tests
         private static string NewName() { return "m" + Guid.NewGuid().ToString("N").Substring(0, 12); }
         private static string Refused(Action job) { return Assert.Throws<JobException>(job).Message; }
 
-        private string AddMember(string name, bool isChecked = true)
-        {
-            return (string)Call("User", "Add", null, Site.Form("Name", name, "Password", "secret1", "Email", name + "@example.com", "Mobile", name, "IsChecked", isChecked ? "true" : "false"));
-        }
-
-        private void MemberLogin(string name, string password)
-        {
-            _site.Logout();
-            Call("User", "Login", null, Site.Form("Name", name, "Password", password, "Minutes", "30"));
-        }
-
+        private string AddMember(string name) { return (string)Call("User", "Add", null, Site.Form("Name", name, "Password", "secret1", "Email", name + "@example.com", "Mobile", name, "IsChecked", "true")); }
+        private void MemberLogin(string name, string password) { _site.Logout(); Call("User", "Login", null, Site.Form("Name", name, "Password", password, "Minutes", "30")); }
         private Dictionary<string, object> Member(int inner) { return (Dictionary<string, object>)Call("User", "Get", "ID=" + inner); }
-
-        private decimal Balance(string user)
-        {
-            return Rows("User.Money", "P1580_4_35={" + user + "} AND P1580_4_46=false").Sum(r => Convert.ToDecimal(r["P1580_4_37"]));
-        }
+        private decimal Balance(string user) { return Rows("User.Money", "P1580_4_35={" + user + "} AND P1580_4_46=false").Sum(r => Convert.ToDecimal(r["P1580_4_37"])); }
 
         [Fact]
         public void MemberJobs()
@@ -145,9 +127,9 @@ namespace CalbeRio.Tests
             var mails = new List<string>();
             var listener = new TcpListener(IPAddress.Loopback, 2525);
             listener.Start();
-            var smtp = new Thread(() =>
+            new Thread(() =>
             {
-                // A plain SMTP stand-in: accepts every command and keeps each message's DATA.
+                // The SMTP stand-in web.config points at: accepts every command and keeps each message's DATA.
                 try
                 {
                     while (true)
@@ -156,21 +138,18 @@ namespace CalbeRio.Tests
                         using (var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
                         {
                             writer.WriteLine("220 stand-in");
-                            for (string line; (line = reader.ReadLine()) != null && !line.StartsWith("QUIT");)
+                            for (string line; (line = reader.ReadLine()) != null && !line.StartsWith("QUIT"); writer.WriteLine("250 OK"))
                             {
-                                if (!line.StartsWith("DATA")) { writer.WriteLine("250 OK"); continue; }
+                                if (!line.StartsWith("DATA")) continue;
                                 writer.WriteLine("354 go");
                                 var data = new StringBuilder();
                                 for (string l; (l = reader.ReadLine()) != "."; ) data.Append(l + "\r\n");
                                 lock (mails) mails.Add(data.ToString());
-                                writer.WriteLine("250 OK");
                             }
-                            writer.WriteLine("221 bye");
                         }
                 }
                 catch (Exception) { }
-            }) { IsBackground = true };
-            smtp.Start();
+            }) { IsBackground = true }.Start();
             try
             {
                 _site.Call(0, "InstanceConfig", "SetEmailSettings", null, Site.Form("Tool", "dotnet", "Name", "Site", "Address", "site@localhost", "NeedValidation", "false"));
