@@ -67,6 +67,7 @@ namespace CalbeRio.Tests
         {
             string id = Add("Goods", "No", "P" + DateTime.Now.Ticks, "Name", "Cup");
             int inner = Inner("Goods", id);
+            Call("InstanceConfig", "SetBasicSettings", null, "GoodsThumbnailWidth", "64", "GoodsThumbnailHeight", "48");
             var bmp = new System.Drawing.Bitmap(40, 30);
             var png = new System.IO.MemoryStream();
             bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
@@ -76,7 +77,9 @@ namespace CalbeRio.Tests
             Assert.EndsWith("cup.png", (string)row["P1856_2_42"]);
             Assert.Contains("/goods/small/", thumb);
             using (var image = System.Drawing.Image.FromFile(System.IO.Path.Combine(site.Root, thumb.TrimStart('/'))))
-                Assert.Equal(new System.Drawing.Size(100, 90), image.Size);
+                Assert.Equal(new System.Drawing.Size(64, 48), image.Size);
+            Call("InstanceConfig", "SetBasicSettings", null, "GoodsThumbnailWidth", "100", "GoodsThumbnailHeight", "90");
+            Assert.Contains("/goods/small/none.png", site.Upload(inst, "InstanceConfig", "UploadGoodsDefaultThumbnail", "Thumb", "none.png", new byte[] { 1 }));
 
             string pic = Add("Goods.Pictures", "GoodsID", id, "URL", "/a.png");
             int picInner = Inner("Goods.Pictures", pic);
@@ -173,7 +176,7 @@ namespace CalbeRio.Tests
         }
 
         [Fact]
-        public void SubInstance_UserPrice_And_Settings()
+        public void SubInstance_And_UserPrice()
         {
             string sub = Add("SubInstance", "Name", "Shop A", "UserID", Guid.NewGuid().ToString(), "UserName", "a");
             int subInner = Inner("SubInstance", sub);
@@ -186,10 +189,6 @@ namespace CalbeRio.Tests
             Call("UserPrice", "Set", null, "GoodsID", goods, "RoleID", role, "Price", "9.5");
             Call("UserPrice", "Set", null, "GoodsID", goods, "RoleID", role, "Price", "8");
             Assert.Equal(8m, Convert.ToDecimal(Rows("UserPrice", "P1856_28_415={" + goods + "}").Single()["P1856_28_418"]));
-
-            Call("InstanceConfig", "SetBasicSettings", null, "GoodsThumbnailWidth", "64", "GoodsThumbnailHeight", "48");
-            site.Upload(inst, "InstanceConfig", "UploadGoodsDefaultThumbnail", "Thumb", "none.png", new byte[] { 1 });
-            Call("InstanceConfig", "SetBasicSettings", null, "GoodsThumbnailWidth", "100", "GoodsThumbnailHeight", "90");
         }
 
         [Fact]
