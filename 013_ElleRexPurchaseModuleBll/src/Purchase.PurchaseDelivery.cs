@@ -276,11 +276,11 @@ namespace ElleRex.PurchaseModule.Bll
 		    {
 		    }
 
-	        private ElleRex.PurchaseModule.Dal.Purchase.IDetail Dal
+	        private ElleRex.PurchaseModule.Dal.Purchase.Delivery.IDetail Dal
 			{
 				get
 				{
-			        return (ElleRex.PurchaseModule.Dal.Purchase.IDetail)base.DalBase;
+			        return (ElleRex.PurchaseModule.Dal.Purchase.Delivery.IDetail)base.DalBase;
 				}
 			}
 

@@ -9,7 +9,6 @@ using Microsoft.Win32;
 
 using CalbeRio;
 using CalbeRio.UserModule.Interface;
-using CalbeRio.SystemModule.Interface;
 using ElleRex.PurchaseModule;
 using ElleRex.PurchaseModule.Replenishment;
 

@@ -1,0 +1,11 @@
+using CalbeRio;
+
+namespace ElleRex.PurchaseModule.Dal
+{
+	/// <summary>
+	/// 数据访问层 IContract 接口类
+	/// </summary>
+	public partial interface IContract : IDalBase
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using CalbeRio;
+
+namespace ElleRex.PurchaseModule.Dal
+{
+	/// <summary>
+	/// 数据访问层 IReturn 接口类
+	/// </summary>
+	public partial interface IReturn : IDalBase
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using CalbeRio;
+
+namespace ElleRex.PurchaseModule.Dal.Purchase.Delivery
+{
+	/// <summary>
+	/// 数据访问层 IDetail 接口类
+	/// </summary>
+	public partial interface IDetail : IDalBase
+	{
+	}
+}
