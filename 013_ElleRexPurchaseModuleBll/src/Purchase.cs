@@ -324,7 +324,7 @@ namespace ElleRex.PurchaseModule.Bll
 			
 						if (changes.ContainsKey("P2175_8_77") && !(changes["P2175_8_77"] is Guid))
 					changes["P2175_8_77"] = new Guid(changes["P2175_8_77"].ToString());
-		    	    if (!(changes["P2175_8_81"] is Guid))
+		    	    if (changes.ContainsKey("P2175_8_81") && !(changes["P2175_8_81"] is Guid))
 						changes["P2175_8_81"] = new Guid(changes["P2175_8_81"].ToString());
 			if (changes.ContainsKey("P2175_8_82"))
 			{
@@ -342,7 +342,7 @@ namespace ElleRex.PurchaseModule.Bll
                 else
                     changes["P2175_8_83"] = new Guid(temp);
 			}
-		    		    if (!(changes["P2175_8_91"] is Guid))
+		    		    if (changes.ContainsKey("P2175_8_91") && !(changes["P2175_8_91"] is Guid))
 						changes["P2175_8_91"] = new Guid(changes["P2175_8_91"].ToString());
 			
 			this.Dal.Modify(id, changes);
