@@ -56,5 +56,31 @@ namespace CalbeRio.Tests
             Assert.StartsWith("[{", json);
             Assert.Contains("Name:\"admin\"", json);
         }
+
+        [Fact]
+        public void MemberSubInstancePageStoresTheChosenDefault()
+        {
+            _site.Login();
+            int users = _site.InstanceOf("CalbeRio.UserModule");
+            string usersID = (string)_site.List(0, "Instance").Single(r => (int)r["P1810_3_56"] == users)["P1810_3_55"];
+            _site.Call(0, "Channel", "Add", null, Site.Form("Name", "Members", "InstanceID", usersID, "TemplatePath", "admin/", "Lang", "CHS", "Path", "/member/"));
+            var module = _site.List(0, "Module").Single(r => (string)r["P1810_5_116"] == "ElleRex.GoodsModule");
+            string id = (string)_site.Call(0, "Instance", "Add", null, Site.Form("ModuleID", (string)module["P1810_5_110"], "Name", "Shops", "IsMultiUser", "true"));
+            int shops = (int)_site.List(0, "Instance").Single(r => (string)r["P1810_3_55"] == id)["P1810_3_56"];
+            string member = (string)_site.Call(users, "User", "Add", null, Site.Form("Name", "owner", "Password", "owner123", "Email", "owner@localhost", "Mobile", "13800000000", "IsChecked", "true"));
+            string north = (string)_site.Call(shops, "SubInstance", "Add", null, Site.Form("Name", "North", "UserID", member, "UserName", "owner"));
+            _site.Call(shops, "SubInstance", "Add", null, Site.Form("Name", "South", "UserID", member, "UserName", "owner"));
+            int northInner = (int)_site.Call(shops, "SubInstance", "GetInnerIDFromGuid", "ID=" + north);
+
+            _site.Logout();
+            _site.Call(users, "User", "Login", null, Site.Form("Name", "owner", "Password", "owner123", "Minutes", "30"));
+            string page = _site.Get("member/" + shops + "/subinstances.aspx");
+            Assert.Contains(">South</a> (default)", page);
+            Assert.Contains(">North</a></li>", page);
+            _site.Get("member/" + shops + "/subinstances.aspx?Default=" + north + "|" + northInner);
+            page = _site.Get("member/" + shops + "/subinstances.aspx");
+            Assert.Contains(">North</a> (default)", page);
+            Assert.Contains(">South</a></li>", page);
+        }
     }
 }
