@@ -214,19 +214,37 @@ namespace System.Data.OleDb
         }
     }
 
+    /// <summary>A Jet function: an exception must not cross SQLite's native frames (Mono would crash), so a
+    /// failing call answers NULL.</summary>
+    internal abstract class JetScalar : SqliteFunction
+    {
+        protected abstract object Call(object[] args);
+
+        public override object Invoke(object[] args)
+        {
+            try {
+                object r = Call(args);
+                return r ?? DBNull.Value;
+            }
+            catch (Exception) {
+                return DBNull.Value;
+            }
+        }
+    }
+
     [SqliteFunction(Name = "JETADD", Arguments = 2, FuncType = FunctionType.Scalar)]
-    internal sealed class FAdd : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.Add(a[0], a[1], 1); } }
+    internal sealed class FAdd : JetScalar { protected override object Call(object[] a) { return JetFunctions.Add(a[0], a[1], 1); } }
 
     [SqliteFunction(Name = "JETSUB", Arguments = 2, FuncType = FunctionType.Scalar)]
-    internal sealed class FSub : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.Add(a[0], a[1], -1); } }
+    internal sealed class FSub : JetScalar { protected override object Call(object[] a) { return JetFunctions.Add(a[0], a[1], -1); } }
 
     [SqliteFunction(Name = "JETCAT", Arguments = 2, FuncType = FunctionType.Scalar)]
-    internal sealed class FCat : SqliteFunction { public override object Invoke(object[] a) { return (JetFunctions.Str(a[0]) ?? "") + (JetFunctions.Str(a[1]) ?? ""); } }
+    internal sealed class FCat : JetScalar { protected override object Call(object[] a) { return (JetFunctions.Str(a[0]) ?? "") + (JetFunctions.Str(a[1]) ?? ""); } }
 
     [SqliteFunction(Name = "JETLEFT", Arguments = 2, FuncType = FunctionType.Scalar)]
-    internal sealed class FLeft : SqliteFunction
+    internal sealed class FLeft : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             string s = JetFunctions.Str(a[0]);
             if (s == null) return null;
@@ -236,9 +254,9 @@ namespace System.Data.OleDb
     }
 
     [SqliteFunction(Name = "JETRIGHT", Arguments = 2, FuncType = FunctionType.Scalar)]
-    internal sealed class FRight : SqliteFunction
+    internal sealed class FRight : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             string s = JetFunctions.Str(a[0]);
             if (s == null) return null;
@@ -248,15 +266,15 @@ namespace System.Data.OleDb
     }
 
     [SqliteFunction(Name = "JETLEN", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FLen : SqliteFunction
+    internal sealed class FLen : JetScalar
     {
-        public override object Invoke(object[] a) { string s = JetFunctions.Str(a[0]); return s == null ? null : (object)(long)s.Length; }
+        protected override object Call(object[] a) { string s = JetFunctions.Str(a[0]); return s == null ? null : (object)(long)s.Length; }
     }
 
     [SqliteFunction(Name = "JETMID", Arguments = -1, FuncType = FunctionType.Scalar)]
-    internal sealed class FMid : SqliteFunction
+    internal sealed class FMid : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             string s = JetFunctions.Str(a[0]);
             if (s == null) return null;
@@ -268,9 +286,9 @@ namespace System.Data.OleDb
     }
 
     [SqliteFunction(Name = "JETINSTR", Arguments = -1, FuncType = FunctionType.Scalar)]
-    internal sealed class FInStr : SqliteFunction
+    internal sealed class FInStr : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             int start = 1, k = 0;
             if (a.Length >= 3) { start = (int)JetFunctions.Lng(a[0]); k = 1; }
@@ -283,9 +301,9 @@ namespace System.Data.OleDb
     }
 
     [SqliteFunction(Name = "JETINSTRREV", Arguments = -1, FuncType = FunctionType.Scalar)]
-    internal sealed class FInStrRev : SqliteFunction
+    internal sealed class FInStrRev : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             string s = JetFunctions.Str(a[0]), t = JetFunctions.Str(a[1]);
             if (s == null || t == null) return null;
@@ -297,51 +315,51 @@ namespace System.Data.OleDb
     }
 
     [SqliteFunction(Name = "JETIIF", Arguments = 3, FuncType = FunctionType.Scalar)]
-    internal sealed class FIIf : SqliteFunction
+    internal sealed class FIIf : JetScalar
     {
-        public override object Invoke(object[] a) { return !JetFunctions.IsNull(a[0]) && JetEngine.ToBool(a[0]) ? a[1] : a[2]; }
+        protected override object Call(object[] a) { return !JetFunctions.IsNull(a[0]) && JetEngine.ToBool(a[0]) ? a[1] : a[2]; }
     }
 
     [SqliteFunction(Name = "JETNOW", Arguments = 0, FuncType = FunctionType.Scalar)]
-    internal sealed class FNow : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.DateStr(DateTime.Now); } }
+    internal sealed class FNow : JetScalar { protected override object Call(object[] a) { return JetFunctions.DateStr(DateTime.Now); } }
 
     [SqliteFunction(Name = "JETDATE", Arguments = 0, FuncType = FunctionType.Scalar)]
-    internal sealed class FDate : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.DateStr(DateTime.Today); } }
+    internal sealed class FDate : JetScalar { protected override object Call(object[] a) { return JetFunctions.DateStr(DateTime.Today); } }
 
     [SqliteFunction(Name = "JETTIME", Arguments = 0, FuncType = FunctionType.Scalar)]
-    internal sealed class FTime : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.DateStr(new DateTime(1899, 12, 30) + DateTime.Now.TimeOfDay); } }
+    internal sealed class FTime : JetScalar { protected override object Call(object[] a) { return JetFunctions.DateStr(new DateTime(1899, 12, 30) + DateTime.Now.TimeOfDay); } }
 
     [SqliteFunction(Name = "JETFORMAT", Arguments = -1, FuncType = FunctionType.Scalar)]
-    internal sealed class FFormat : SqliteFunction
+    internal sealed class FFormat : JetScalar
     {
-        public override object Invoke(object[] a) { return JetFunctions.Format(a[0], a.Length > 1 ? JetFunctions.Str(a[1]) : null); }
+        protected override object Call(object[] a) { return JetFunctions.Format(a[0], a.Length > 1 ? JetFunctions.Str(a[1]) : null); }
     }
 
     [SqliteFunction(Name = "JETYEAR", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FYear : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Year; } }
+    internal sealed class FYear : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Year; } }
 
     [SqliteFunction(Name = "JETMONTH", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FMonth : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Month; } }
+    internal sealed class FMonth : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Month; } }
 
     [SqliteFunction(Name = "JETDAY", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FDay : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Day; } }
+    internal sealed class FDay : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Day; } }
 
     [SqliteFunction(Name = "JETHOUR", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FHour : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Hour; } }
+    internal sealed class FHour : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Hour; } }
 
     [SqliteFunction(Name = "JETMINUTE", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FMinute : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Minute; } }
+    internal sealed class FMinute : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Minute; } }
 
     [SqliteFunction(Name = "JETSECOND", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FSecond : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Second; } }
+    internal sealed class FSecond : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)JetFunctions.Date(a[0]).Second; } }
 
     [SqliteFunction(Name = "JETWEEKDAY", Arguments = -1, FuncType = FunctionType.Scalar)]
-    internal sealed class FWeekday : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)((long)JetFunctions.Date(a[0]).DayOfWeek + 1); } }
+    internal sealed class FWeekday : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)((long)JetFunctions.Date(a[0]).DayOfWeek + 1); } }
 
     [SqliteFunction(Name = "JETDATEADD", Arguments = 3, FuncType = FunctionType.Scalar)]
-    internal sealed class FDateAdd : SqliteFunction
+    internal sealed class FDateAdd : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             if (JetFunctions.IsNull(a[1]) || JetFunctions.IsNull(a[2])) return null;
             return JetFunctions.AddInterval(JetFunctions.Str(a[0]), JetFunctions.Dbl(a[1]), JetFunctions.Date(a[2]));
@@ -349,9 +367,9 @@ namespace System.Data.OleDb
     }
 
     [SqliteFunction(Name = "JETDATEDIFF", Arguments = -1, FuncType = FunctionType.Scalar)]
-    internal sealed class FDateDiff : SqliteFunction
+    internal sealed class FDateDiff : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             if (JetFunctions.IsNull(a[1]) || JetFunctions.IsNull(a[2])) return null;
             return JetFunctions.Diff(JetFunctions.Str(a[0]), JetFunctions.Date(a[1]), JetFunctions.Date(a[2]));
@@ -359,45 +377,45 @@ namespace System.Data.OleDb
     }
 
     [SqliteFunction(Name = "JETDATEPART", Arguments = -1, FuncType = FunctionType.Scalar)]
-    internal sealed class FDatePart : SqliteFunction
+    internal sealed class FDatePart : JetScalar
     {
-        public override object Invoke(object[] a) { return JetFunctions.IsNull(a[1]) ? null : JetFunctions.Part(JetFunctions.Str(a[0]), JetFunctions.Date(a[1])); }
+        protected override object Call(object[] a) { return JetFunctions.IsNull(a[1]) ? null : JetFunctions.Part(JetFunctions.Str(a[0]), JetFunctions.Date(a[1])); }
     }
 
     [SqliteFunction(Name = "JETDATESERIAL", Arguments = 3, FuncType = FunctionType.Scalar)]
-    internal sealed class FDateSerial : SqliteFunction
+    internal sealed class FDateSerial : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             return JetFunctions.DateStr(new DateTime((int)JetFunctions.Lng(a[0]), 1, 1).AddMonths((int)JetFunctions.Lng(a[1]) - 1).AddDays(JetFunctions.Lng(a[2]) - 1));
         }
     }
 
     [SqliteFunction(Name = "JETCSTR", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FCStr : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.Str(a[0]); } }
+    internal sealed class FCStr : JetScalar { protected override object Call(object[] a) { return JetFunctions.Str(a[0]); } }
 
     [SqliteFunction(Name = "JETCINT", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FCInt : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)JetFunctions.Lng(a[0]); } }
+    internal sealed class FCInt : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)JetFunctions.Lng(a[0]); } }
 
     [SqliteFunction(Name = "JETCDBL", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FCDbl : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)JetFunctions.Dbl(a[0]); } }
+    internal sealed class FCDbl : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)JetFunctions.Dbl(a[0]); } }
 
     [SqliteFunction(Name = "JETCDATE", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FCDate : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : JetFunctions.DateStr(JetFunctions.Date(a[0])); } }
+    internal sealed class FCDate : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : JetFunctions.DateStr(JetFunctions.Date(a[0])); } }
 
     [SqliteFunction(Name = "JETCBOOL", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FCBool : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(JetEngine.ToBool(a[0]) ? 1L : 0L); } }
+    internal sealed class FCBool : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(JetEngine.ToBool(a[0]) ? 1L : 0L); } }
 
     [SqliteFunction(Name = "JETNZ", Arguments = -1, FuncType = FunctionType.Scalar)]
-    internal sealed class FNz : SqliteFunction { public override object Invoke(object[] a) { return !JetFunctions.IsNull(a[0]) ? a[0] : a.Length > 1 ? a[1] : (object)""; } }
+    internal sealed class FNz : JetScalar { protected override object Call(object[] a) { return !JetFunctions.IsNull(a[0]) ? a[0] : a.Length > 1 ? a[1] : (object)""; } }
 
     [SqliteFunction(Name = "JETISNULL", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FIsNull : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? 1L : 0L; } }
+    internal sealed class FIsNull : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? 1L : 0L; } }
 
     [SqliteFunction(Name = "JETVAL", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FVal : SqliteFunction
+    internal sealed class FVal : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             string s = (JetFunctions.Str(a[0]) ?? "").Replace(" ", "");
             int i = 0;
@@ -408,21 +426,21 @@ namespace System.Data.OleDb
     }
 
     [SqliteFunction(Name = "JETINT", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FInt : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : JetFunctions.Num(Math.Floor(JetFunctions.Dbl(a[0]))); } }
+    internal sealed class FInt : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : JetFunctions.Num(Math.Floor(JetFunctions.Dbl(a[0]))); } }
 
     [SqliteFunction(Name = "JETFIX", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FFix : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : JetFunctions.Num(Math.Truncate(JetFunctions.Dbl(a[0]))); } }
+    internal sealed class FFix : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : JetFunctions.Num(Math.Truncate(JetFunctions.Dbl(a[0]))); } }
 
     [SqliteFunction(Name = "JETSGN", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FSgn : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)Math.Sign(JetFunctions.Dbl(a[0])); } }
+    internal sealed class FSgn : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)(long)Math.Sign(JetFunctions.Dbl(a[0])); } }
 
     [SqliteFunction(Name = "JETSPACE", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FSpace : SqliteFunction { public override object Invoke(object[] a) { return new string(' ', (int)JetFunctions.Lng(a[0])); } }
+    internal sealed class FSpace : JetScalar { protected override object Call(object[] a) { return new string(' ', (int)JetFunctions.Lng(a[0])); } }
 
     [SqliteFunction(Name = "JETSTRING", Arguments = 2, FuncType = FunctionType.Scalar)]
-    internal sealed class FString : SqliteFunction
+    internal sealed class FString : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             string c = a[1] is string ? ((string)a[1]).Substring(0, 1) : ((char)JetFunctions.Lng(a[1])).ToString();
             return new string(c[0], (int)JetFunctions.Lng(a[0]));
@@ -430,15 +448,15 @@ namespace System.Data.OleDb
     }
 
     [SqliteFunction(Name = "JETCHR", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FChr : SqliteFunction { public override object Invoke(object[] a) { return ((char)JetFunctions.Lng(a[0])).ToString(); } }
+    internal sealed class FChr : JetScalar { protected override object Call(object[] a) { return ((char)JetFunctions.Lng(a[0])).ToString(); } }
 
     [SqliteFunction(Name = "JETASC", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FAsc : SqliteFunction { public override object Invoke(object[] a) { string s = JetFunctions.Str(a[0]); return String.IsNullOrEmpty(s) ? null : (object)(long)s[0]; } }
+    internal sealed class FAsc : JetScalar { protected override object Call(object[] a) { string s = JetFunctions.Str(a[0]); return String.IsNullOrEmpty(s) ? null : (object)(long)s[0]; } }
 
     [SqliteFunction(Name = "JETSTRCOMP", Arguments = -1, FuncType = FunctionType.Scalar)]
-    internal sealed class FStrComp : SqliteFunction
+    internal sealed class FStrComp : JetScalar
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             string x = JetFunctions.Str(a[0]), y = JetFunctions.Str(a[1]);
             if (x == null || y == null) return null;
@@ -448,21 +466,21 @@ namespace System.Data.OleDb
     }
 
     [SqliteFunction(Name = "JETSQR", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FSqr : SqliteFunction { public override object Invoke(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)Math.Sqrt(JetFunctions.Dbl(a[0])); } }
+    internal sealed class FSqr : JetScalar { protected override object Call(object[] a) { return JetFunctions.IsNull(a[0]) ? null : (object)Math.Sqrt(JetFunctions.Dbl(a[0])); } }
 
     [SqliteFunction(Name = "JETGENGUID", Arguments = 0, FuncType = FunctionType.Scalar)]
-    internal sealed class FGenGuid : SqliteFunction { public override object Invoke(object[] a) { return Guid.NewGuid().ToString("D"); } }
+    internal sealed class FGenGuid : JetScalar { protected override object Call(object[] a) { return Guid.NewGuid().ToString("D"); } }
 
     [SqliteFunction(Name = "JETISNUMERIC", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FIsNumeric : SqliteFunction { public override object Invoke(object[] a) { object n; return JetFunctions.TryNum(a[0], out n) ? 1L : 0L; } }
+    internal sealed class FIsNumeric : JetScalar { protected override object Call(object[] a) { object n; return JetFunctions.TryNum(a[0], out n) ? 1L : 0L; } }
 
     [SqliteFunction(Name = "JETISDATE", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FIsDate : SqliteFunction { public override object Invoke(object[] a) { DateTime d; return a[0] is string && JetSql.TryParseDate((string)a[0], out d) ? 1L : 0L; } }
+    internal sealed class FIsDate : JetScalar { protected override object Call(object[] a) { DateTime d; return a[0] is string && JetSql.TryParseDate((string)a[0], out d) ? 1L : 0L; } }
 
     [SqliteFunction(Name = "JETSTRREVERSE", Arguments = 1, FuncType = FunctionType.Scalar)]
-    internal sealed class FStrReverse : SqliteFunction
+    internal sealed class FStrReverse : JetScalar
     {
-        public override object Invoke(object[] a) { string s = JetFunctions.Str(a[0]); if (s == null) return null; char[] c = s.ToCharArray(); Array.Reverse(c); return new string(c); }
+        protected override object Call(object[] a) { string s = JetFunctions.Str(a[0]); if (s == null) return null; char[] c = s.ToCharArray(); Array.Reverse(c); return new string(c); }
     }
 
     [SqliteFunction(Name = "JETFIRST", Arguments = 1, FuncType = FunctionType.Aggregate)]
