@@ -265,6 +265,10 @@ namespace ElleRex.ShopModule.Bll
                     item["P1758_6_113"] = DBNull.Value;
                 }
             }
+            else
+            {
+                item["P1758_6_113"] = DBNull.Value;
+            }
 
             this.Dal.Add(item);
 
@@ -279,7 +283,7 @@ namespace ElleRex.ShopModule.Bll
                 ValidateRight("Modify", guid);
             }
 
-            if (!(changes["P1758_6_99"] is Guid))
+            if (changes.ContainsKey("P1758_6_99") && !(changes["P1758_6_99"] is Guid))
             {
                 changes["P1758_6_99"] = new Guid(changes["P1758_6_99"].ToString());
             }
