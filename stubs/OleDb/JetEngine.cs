@@ -74,13 +74,13 @@ namespace System.Data.OleDb
                 }
             }
             Prepared p = new Prepared();
-            List<int> order = new List<int>();
+            List<Tok> order = new List<Tok>();
             p.Tokens = JetSql.Xlate(toks);
             JetSchema.Coerce(con, p.Tokens);
             p.Sql = JetSql.Emit(p.Tokens, order);
             int count = parameters == null ? 0 : parameters.Count;
             if (order.Count > count) throw new OleDbException("No value given for one or more required parameters.", null);
-            for (int i = 0; i < order.Count; i++) p.Args.Add(ToStorage(parameters[i]));
+            for (int i = 0; i < order.Count; i++) p.Args.Add(ToStorage(parameters[i], order[i].ColumnType));
             return p;
         }
 
@@ -563,11 +563,19 @@ namespace System.Data.OleDb
 
         // ---------------------------------------------------------------- values
 
-        internal static object ToStorage(OleDbParameter p)
+        /// <summary>The parameter's value in storage form, converted to its OleDbType; a text (or untyped) value
+        /// compared with or stored in a typed column is converted to the column's type, as Jet does.</summary>
+        internal static object ToStorage(OleDbParameter p, string columnType)
         {
             object v = p.Value;
             if (v == null || v is DBNull) return DBNull.Value;
             OleDbType type = p.TypeSet ? p.OleDbType : TypeOf(v);
+            if (columnType != null && v is string && IsText(type) && type != OleDbType.Binary && type != OleDbType.VarBinary && type != OleDbType.LongVarBinary) {
+                OleDbType ct = JetSchema.OleDbTypeOf(columnType, null);
+                if (ct != OleDbType.WChar && ct != OleDbType.LongVarWChar && ct != OleDbType.LongVarBinary) {
+                    try { return ToStorage(v, ct); } catch (Exception) { }
+                }
+            }
             try {
                 return ToStorage(v, type);
             }

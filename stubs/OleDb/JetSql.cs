@@ -17,6 +17,7 @@ namespace System.Data.OleDb
         public string Text;
         public bool IsDate;
         public List<Tok> Items;
+        public string ColumnType;   // for a parameter: the declared type of the column it is compared with or stored in
 
         public Tok(TK kind, string text) { Kind = kind; Text = text; }
 
@@ -185,14 +186,14 @@ namespace System.Data.OleDb
         public static string Quote(string name) { return "\"" + name.Replace("\"", "\"\"") + "\""; }
         public static string QuoteStr(string s) { return "'" + s.Replace("'", "''") + "'"; }
 
-        public static string Emit(List<Tok> list, List<int> paramOrder)
+        public static string Emit(List<Tok> list, List<Tok> paramOrder)
         {
             StringBuilder sb = new StringBuilder();
             Emit(list, sb, paramOrder);
             return sb.ToString();
         }
 
-        static void Emit(List<Tok> list, StringBuilder sb, List<int> paramOrder)
+        static void Emit(List<Tok> list, StringBuilder sb, List<Tok> paramOrder)
         {
             Tok prev = null;
             foreach (Tok t in list) {
@@ -203,7 +204,7 @@ namespace System.Data.OleDb
                     case TK.Param:
                         if (paramOrder != null) {
                             sb.Append("@p" + paramOrder.Count);
-                            paramOrder.Add(paramOrder.Count);
+                            paramOrder.Add(t);
                         }
                         else sb.Append("?");
                         break;
