@@ -273,8 +273,6 @@ namespace System.Data.OleDb
                 bool afterDot = i > 0 && list[i - 1].IsSym(".");
                 if (afterDot) { outp.Add(t); continue; }
                 if (next != null && next.Kind == TK.Group && Functions.ContainsKey(u)) {
-                    if (u == "ASC" && outp.Count > 0 && outp[outp.Count - 1].Kind != TK.Op && !outp[outp.Count - 1].IsSym(",") && !outp[outp.Count - 1].IsSym("(")
-                        && !IsKeyword(outp[outp.Count - 1].Upper)) { outp.Add(t); continue; }
                     outp.Add(new Tok(TK.Word, Functions[u]));
                     continue;
                 }

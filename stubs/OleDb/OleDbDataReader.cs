@@ -42,7 +42,10 @@ namespace System.Data.OleDb
                 for (int i = 0; i < n; i++) {
                     object raw;
                     try { raw = r.GetValue(i); }
-                    catch (FormatException) { raw = r.GetString(i); }
+                    catch (Exception) {
+                        // a value the declared type does not fit (Mono.Data.Sqlite converts by declared type)
+                        try { raw = r.GetString(i); } catch (Exception) { raw = DBNull.Value; }
+                    }
                     row[i] = JetSchema.FromStorage(raw, types[i]);
                 }
                 rows.Add(row);
