@@ -63,6 +63,11 @@ namespace System.Data.OleDb
         {
             get {
                 if (state != ConnectionState.Open) throw new InvalidOperationException("ExecuteReader requires an open and available Connection. The connection's current state is closed.");
+                if (enlistment != null && enlistment.Finished) {
+                    // the scope it was opened in has ended: the connection goes on outside any transaction
+                    enlistment = null;
+                    physical = JetEngine.OpenPhysical(dataSource);
+                }
                 return physical;
             }
         }
@@ -184,6 +189,7 @@ namespace System.Data.OleDb
         static readonly Dictionary<string, JetEnlistment> open = new Dictionary<string, JetEnlistment>();
         readonly string key;
         bool finished;
+        public bool Finished { get { return finished; } }
         public readonly SqliteConnection Connection;
 
         JetEnlistment(string key, SqliteConnection connection)
