@@ -40,7 +40,11 @@ namespace System.Data.OleDb
             }
             string dir = Path.GetDirectoryName(Path.GetFullPath(dataSource));
             if (!String.IsNullOrEmpty(dir) && !Directory.Exists(dir)) Directory.CreateDirectory(dir);
-            SqliteConnection con = new SqliteConnection("Data Source=" + dataSource + ";Version=3;Enlist=N");
+            SqliteConnectionStringBuilder csb = new SqliteConnectionStringBuilder();
+            csb.DataSource = dataSource;
+            csb.Version = 3;
+            csb["Enlist"] = "N";
+            SqliteConnection con = new SqliteConnection(csb.ToString());
             con.Open();
             using (SqliteCommand cmd = con.CreateCommand()) {
                 cmd.CommandText = "PRAGMA busy_timeout=30000";
