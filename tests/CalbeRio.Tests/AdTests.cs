@@ -171,14 +171,12 @@ namespace CalbeRio.Tests
             string position = Guid.NewGuid().ToString();
             site.Call(multi, "Ad", "Add", null, Site.Form("PositionID", position, "Title", "Ad of A", "SubInstanceID", ofA));
             site.Call(multi, "Ad", "Add", null, Site.Form("PositionID", position, "Title", "Ad of B", "SubInstanceID", ofB));
-            string channel = (string)site.Call(0, "Channel", "Add", null, Site.Form("Name", "Members", "Path", "/admember/", "Lang", "CHS", "TemplatePath", "admin/", "SkinPath", "admin/default/", "InstanceID", usersGuid));
-            Directory.CreateDirectory(Path.Combine(site.Root, "admember/" + multi));
-            File.Copy(Path.Combine(site.Root, "admin/subinstances.aspx"), Path.Combine(site.Root, "admember/" + multi + "/subinstances.aspx"));
+            string channel = (string)site.Call(0, "Channel", "Add", null, Site.Form("Name", "Members", "Path", "/member/", "Lang", "CHS", "TemplatePath", "admin/", "InstanceID", usersGuid));
             Func<string, object[]> titlesSeenBy = name =>
             {
                 site.Logout();
                 site.Call(users, "User", "Login", null, Site.Form("Name", name, "Password", "secret1", "Minutes", "30"));
-                Assert.Contains("agency", site.Get("admember/" + multi + "/subinstances.aspx"));
+                Assert.Contains("agency", site.Get("member/" + multi + "/subinstances.aspx"));
                 return site.List(multi, "Ad").ConvertAll(r => r["P1330_5_31"]).ToArray();
             };
             try
