@@ -52,6 +52,15 @@
             {
                 result = Generate(manager, Request.QueryString["Path"]);
             }
+            else if (action == "Ad")
+            {
+                using (IObject obj = manager.CreateObject("Click", instanceID, lang, false))
+                {
+                    ((CalbeRio.AdModule.Bll.IClick)obj).ClickAd(Convert.ToInt32(Request.QueryString["ID"]));
+                }
+                Response.Redirect(Request.QueryString["Redirect"], false);
+                return;
+            }
             else
             {
                 throw new Exception("lang_header_param");

@@ -17,6 +17,7 @@ namespace System.Data.OleDb
         public string Text;
         public bool IsDate;
         public List<Tok> Items;
+        public string ColumnType;   // for a parameter: the declared type of the column it is compared with or stored in
 
         public Tok(TK kind, string text) { Kind = kind; Text = text; }
 
@@ -185,14 +186,14 @@ namespace System.Data.OleDb
         public static string Quote(string name) { return "\"" + name.Replace("\"", "\"\"") + "\""; }
         public static string QuoteStr(string s) { return "'" + s.Replace("'", "''") + "'"; }
 
-        public static string Emit(List<Tok> list, List<int> paramOrder)
+        public static string Emit(List<Tok> list, List<Tok> paramOrder)
         {
             StringBuilder sb = new StringBuilder();
             Emit(list, sb, paramOrder);
             return sb.ToString();
         }
 
-        static void Emit(List<Tok> list, StringBuilder sb, List<int> paramOrder)
+        static void Emit(List<Tok> list, StringBuilder sb, List<Tok> paramOrder)
         {
             Tok prev = null;
             foreach (Tok t in list) {
@@ -203,7 +204,7 @@ namespace System.Data.OleDb
                     case TK.Param:
                         if (paramOrder != null) {
                             sb.Append("@p" + paramOrder.Count);
-                            paramOrder.Add(paramOrder.Count);
+                            paramOrder.Add(t);
                         }
                         else sb.Append("?");
                         break;
@@ -272,8 +273,6 @@ namespace System.Data.OleDb
                 bool afterDot = i > 0 && list[i - 1].IsSym(".");
                 if (afterDot) { outp.Add(t); continue; }
                 if (next != null && next.Kind == TK.Group && Functions.ContainsKey(u)) {
-                    if (u == "ASC" && outp.Count > 0 && outp[outp.Count - 1].Kind != TK.Op && !outp[outp.Count - 1].IsSym(",") && !outp[outp.Count - 1].IsSym("(")
-                        && !IsKeyword(outp[outp.Count - 1].Upper)) { outp.Add(t); continue; }
                     outp.Add(new Tok(TK.Word, Functions[u]));
                     continue;
                 }

@@ -320,7 +320,7 @@ namespace CalbeRio.Tests
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             string config = File.ReadAllText(Local("web.config")), request = null;
-            File.WriteAllText(Local("web.config"), config.Replace("</configuration>", "<system.net><defaultProxy><proxy proxyaddress=\"http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/\" bypassonlocal=\"true\" usesystemdefault=\"false\" /></defaultProxy></system.net></configuration>"));
+            File.WriteAllText(Local("web.config"), config.Replace("</system.net>", "<defaultProxy><proxy proxyaddress=\"http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/\" bypassonlocal=\"true\" usesystemdefault=\"false\" /></defaultProxy></system.net>"));
             Restarted();
             var server = System.Threading.Tasks.Task.Run(() =>
             {

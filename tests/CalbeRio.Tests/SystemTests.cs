@@ -49,7 +49,8 @@ namespace CalbeRio.Tests
             int inner = Inner("Language", "P1810_4_63", "P1810_4_64", id);
             Assert.Contains("NameENG", _site.Columns("_1_Menu"));
             foreach (var instance in _site.List(0, "Instance"))
-                Assert.Contains(_site.Tables().Where(t => t.StartsWith("_" + instance["P1810_3_56"] + "_")), t => _site.Columns(t).Any(c => c.EndsWith("ENG")));
+                foreach (string table in _site.Tables().Where(t => t.StartsWith("_" + instance["P1810_3_56"] + "_")))
+                    Assert.Equal(_site.Columns(table).Count(c => c.EndsWith("CHS")), _site.Columns(table).Count(c => c.EndsWith("ENG")));
 
             _site.Call(0, "Language", "Modify", "ID=" + inner, Site.Form("FontFamily", "Arial"));
             _site.Call(0, "Language", "Delete", "ID=" + inner);
