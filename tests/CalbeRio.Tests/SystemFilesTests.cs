@@ -235,12 +235,10 @@ namespace CalbeRio.Tests
             _site.Call(0, "Skin.Image", "DeleteFolder", i);
             Assert.False(Directory.Exists(Local("template", s, "image", "icons")));
 
-            string eng = (string)_site.Call(0, "Language", "Add", null, Site.Form("Name", "English", "Ab", "ENG", "Direction", "rtl"));
             _site.Call(0, "Skin.Css", "Add", "SkinPath=" + s, Site.Form("Name", "site.css", "Content", "p{float:left;margin:1px 2px 3px 4px}"));
-            _site.Call(0, "Skin", "Translate", "Path=" + s + "&To=ENG&MoveImage=true");
-            Assert.Contains("float:right;margin:1px 4px 3px 2px", File.ReadAllText(Local("template", t, "S01", "ENG", "css", "site.css")));
-            Assert.Contains(_site.List(0, "Skin"), r => (string)r["P1810_21_376"] == t && (string)r["P1810_21_246"] == "ENG");
-            _site.Call(0, "Language", "Delete", "ID=" + _site.List(0, "Language").Single(r => (string)r["P1810_4_63"] == eng)["P1810_4_64"]);
+            _site.Call(0, "Skin", "Translate", "Path=" + s + "&To=UYG&MoveImage=true");
+            Assert.Contains("float:right;margin:1px 4px 3px 2px", File.ReadAllText(Local("template", t, "S01", "UYG", "css", "site.css")));
+            Assert.Contains(_site.List(0, "Skin"), r => (string)r["P1810_21_376"] == t && (string)r["P1810_21_246"] == "UYG");
             _site.Call(0, "Skin", "Delete", "Path=" + s);
             _site.Call(0, "Template", "Delete", "Path=" + t);
         }
