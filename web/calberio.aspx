@@ -80,14 +80,18 @@
         Response.End();
     }
 
-    // Action=Generate&Path=<页面路径>：执行路径所在频道的模板页面，写成Path处的静态文件；GetPageCount=1时回答页数
+    // Action=Generate&Path=<页面路径>：路径所在频道的模板页面（去掉指令中模板的属性，缓存在模板缓存中）执行后写成Path处的静态文件；
+    // GetPageCount=1时回答页数
     private object Generate(IManager manager, string path)
     {
         DataRow channel = manager.GetChannel(path);
         foreach (DataRow page in manager.Pages.Select("P1810_12_165='" + channel["P1810_9_143"].ToString().Replace("'", "''") + "'"))
         {
-            string pathInChannel = page["P1810_12_167"].ToString() == "" ? page["P1810_12_166"].ToString().Replace(".dwt", "") : page["P1810_12_167"].ToString();
-            if (channel["P1810_9_146"] + pathInChannel.Replace("{Ext}", channel["P1810_9_381"].ToString()).Replace("{Page}", "") != path)
+            string pathInTemplate = System.Text.RegularExpressions.Regex.Replace(page["P1810_12_166"].ToString(), @"\.e$", "");
+            string pathInChannel = page["P1810_12_167"].ToString() == "" ? pathInTemplate.Replace(".dwt", "") : page["P1810_12_167"].ToString();
+            // 页面在频道中的路径变成正则表达式，如Generate.cs：{ID}为数字，{Page}为可有的页码，{名称:正则}为其正则
+            string pattern = System.Text.RegularExpressions.Regex.Replace((channel["P1810_9_146"] + pathInChannel.Replace("{Ext}", channel["P1810_9_381"].ToString())).Replace(".", @"\."), @"\{\w+:(.*?)(?<!\\)\}", "$1").Replace(@"\}", "}").Replace("{ID}", @"\d+").Replace("{Page}", @"(_\d+)?");
+            if (!System.Text.RegularExpressions.Regex.IsMatch(path, "^" + pattern + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
             {
                 continue;
             }
@@ -95,8 +99,16 @@
             {
                 return 1;
             }
+            string content;
+            using (CalbeRio.SystemModule.Template.IPage pages = (CalbeRio.SystemModule.Template.IPage)manager.CreateObject("Template.Page", 0, channel["P1810_9_145"].ToString(), false))
+            {
+                content = pages.Get(page["P1810_12_165"].ToString(), page["P1810_12_166"].ToString())["P1810_12_168"].ToString();
+            }
+            string cached = manager.GetCachedTemplatePath(page["P1810_12_165"].ToString(), channel["P1810_9_145"].ToString(), false) + pathInTemplate;
+            manager.MakeSureFolderExist(Path.GetDirectoryName(manager.MapPath(cached)));
+            File.WriteAllText(manager.MapPath(cached), System.Text.RegularExpressions.Regex.Replace(content, "<%@\\s*(Page|Control).*?%>", m => System.Text.RegularExpressions.Regex.Replace(m.Value, "\\s(Object|PathInChannel|Mark|RunAt)=\"[^\"]*\"", "")));
             StringWriter writer = new StringWriter();
-            Server.Execute(manager.GetTemplatePath(page["P1810_12_165"].ToString()) + page["P1810_12_166"], writer);
+            Server.Execute(cached, writer);
             manager.MakeSureFolderExist(Path.GetDirectoryName(manager.MapPath(path)));
             File.WriteAllText(manager.MapPath(path), writer.ToString());
             return path;

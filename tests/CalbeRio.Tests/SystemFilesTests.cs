@@ -359,14 +359,22 @@ namespace CalbeRio.Tests
         {
             string id = (string)_site.Call(0, "Template", "Add", null, Site.Form("Name", "Gen", "Language", "CHS"));
             string t = (string)_site.List(0, "Template", "Condition=P1810_11_185=" + id).Single()["P1810_11_186"];
-            _site.Call(0, "Template.Page", "Add", "TemplatePath=" + t, Site.Form("PathInTemplate", "index.dwt.aspx", "Content", "<%@ Page Language=\"C#\" %><%= 6 * 7 %>"));
+            _site.Call(0, "Template.Page", "Add", "TemplatePath=" + t, Site.Form("PathInTemplate", "news.dwt.aspx", "Content", "<%@ Page Language=\"C#\" Object=\"News\" PathInChannel=\"news_{ID}{Ext}\" %><%= 6 * 7 %>"));
             _site.Call(0, "Template.Page", "Add", "TemplatePath=" + t, Site.Form("PathInTemplate", "bad.dwt.aspx", "Content", "<%@ Page Language=\"C#\" %><%= nothing %>"));
-            _site.Call(0, "InstanceConfig", "SetGlobalSettings", null, Site.Form("GenerateInterval", "0"));
+            _site.Call(0, "InstanceConfig", "SetGlobalSettings", null, Site.Form("GenerateInterval", "1"));
             string channel = (string)_site.Call(0, "Channel", "Add", null, Site.Form("Name", "Gen", "InstanceID", SystemID, "TemplatePath", t, "SkinPath", t, "Lang", "CHS", "Path", "/gen/", "Extension", ".html", "Generate", "true"));
 
-            string g = (string)_site.Call(0, "Generate", "Add", null, Site.Form("InstanceID", "1", "Object", "News", "Lang", "CHS", "PageID", "1"));
-            for (int i = 0; i < 60 && !File.Exists(Local("gen", "index.aspx")); i++) Thread.Sleep(500);
-            Assert.Equal("42", File.ReadAllText(Local("gen", "index.aspx")));
+            _site.Call(0, "Generate", "Add", null, Site.Form("InstanceID", "1", "Object", "News", "Lang", "CHS", "PageID", "7"));
+            for (int i = 0; i < 50 && _site.List(0, "Generate").Count > 0; i++) Thread.Sleep(100);
+            // a page added while a generation runs waits for a task that starts the generation again
+            _site.Call(0, "Generate", "Add", null, Site.Form("InstanceID", "1", "Object", "Later", "Lang", "CHS"));
+            int later = (int)_site.List(0, "Generate").Single()["P1810_52_431"];
+            _site.Call(0, "Generate", "Modify", "ID=" + later, Site.Form("PageID", "8"));
+            _site.Call(0, "Generate", "Delete", "ID=" + later);
+            var again = _site.List(0, "Task").Single(r => (string)r["P1810_50_425"] == "Generate" && (string)r["P1810_50_427"] == "StartExecute");
+            _site.Call(0, "Task", "Delete", "ID=" + again["P1810_50_422"]);
+            for (int i = 0; i < 60 && !File.Exists(Local("gen", "news_7.html")); i++) Thread.Sleep(500);
+            Assert.Equal("42", File.ReadAllText(Local("gen", "news_7.html")));
             Assert.Empty(_site.List(0, "Generate"));
             for (int i = 0; i < 60 && _site.List(0, "Log").Count == 0; i++) Thread.Sleep(500);
             var log = _site.List(0, "Log").First();
