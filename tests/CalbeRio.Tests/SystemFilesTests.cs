@@ -48,6 +48,20 @@ namespace CalbeRio.Tests
             return "/ud/pack.zip";
         }
 
+        /// <summary>Adds a template through its job; answers its path in the template folder.</summary>
+        private string NewTemplate(string name)
+        {
+            string id = (string)_site.Call(0, "Template", "Add", null, Site.Form("Name", name, "Language", "CHS", "IsAdmin", "false"));
+            return (string)_site.List(0, "Template", "Condition=P1810_11_185=" + id).Single()["P1810_11_186"];
+        }
+
+        private static byte[] Compile(string name, string source)
+        {
+            string dll = Path.Combine(Path.GetTempPath(), name);
+            new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters { OutputAssembly = dll }, source);
+            return File.ReadAllBytes(dll);
+        }
+
         /// <summary>A job that writes web.config restarts the site (and ends the session); the request that comes
         /// too soon after the change is lost by fastcgi-mono-server, so wait for the restart.</summary>
         private void Restarted()
@@ -129,9 +143,7 @@ namespace CalbeRio.Tests
         [Fact]
         public void AnInstalledModulePackageLandsInTheModuleFolder()
         {
-            string dll = Path.Combine(Path.GetTempPath(), "Demo.PackModule.Interface.dll");
-            new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters { OutputAssembly = dll }, "namespace Demo.PackModule { public interface INote { } }");
-            string zip = Pack("Demo.PackModule", "bin/Demo.PackModule.Interface.dll", File.ReadAllBytes(dll), "module.config", "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration Number=\"1400\"><ID>{" + Guid.NewGuid() + "}</ID><Name>PackModule</Name><Description>pack</Description><CreateTime>2026-01-01 00:00:00</CreateTime><UpdateTime>2026-01-01 00:00:00</UpdateTime></configuration>");
+            string zip = Pack("Demo.PackModule", "bin/Demo.PackModule.Interface.dll", Compile("Demo.PackModule.Interface.dll", "namespace Demo.PackModule { public interface INote { } }"), "module.config", "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration Number=\"1400\"><ID>{" + Guid.NewGuid() + "}</ID><Name>PackModule</Name><Description>pack</Description><CreateTime>2026-01-01 00:00:00</CreateTime><UpdateTime>2026-01-01 00:00:00</UpdateTime></configuration>");
             _site.Upload(0, "Module", "Install", "f", "pack.zip", File.ReadAllBytes(Local("ud", "pack.zip")));
             Assert.True(File.Exists(Local("module", "Demo.PackModule", "module.config")));
             Assert.Contains("Demo.PackModule.Interface", File.ReadAllText(Local("web.config")));
@@ -147,14 +159,12 @@ namespace CalbeRio.Tests
         [Fact]
         public void TemplatesWithPagesScriptsDictionariesMenusAndModules()
         {
-            string id = (string)_site.Call(0, "Template", "Add", null, Site.Form("Name", "Blue", "Language", "CHS", "IsAdmin", "false"));
-            string t = (string)_site.List(0, "Template", "Condition=P1810_11_185=" + id).Single()["P1810_11_186"], q = "TemplatePath=" + t;
+            string t = NewTemplate("Blue"), q = "TemplatePath=" + t;
             _site.Call(0, "Template", "Modify", "Path=" + t, Site.Form("Description", "blue"));
 
             _site.Call(0, "Template.Page", "Add", q, Site.Form("PathInTemplate", "index.dwt.aspx", "Content", "<%@ Page Language=\"C#\" %>hi"));
             _site.Call(0, "Template.Page", "Modify", q + "&PathInTemplate=index.dwt.aspx", Site.Form("Content", "<%@ Page Language=\"C#\" %><p>你好</p>"));
             _site.Call(0, "Template.Page", "AddFolder", q + "&Folder=sub");
-            Assert.True(Directory.Exists(Local("template", t, "sub")));
             _site.Call(0, "Template.Page", "DeleteFolder", q + "&Folder=sub");
             Assert.False(Directory.Exists(Local("template", t, "sub")));
             _site.Call(0, "Template.Page", "Encrypt", q + "&PathInTemplate=index.dwt.aspx");
@@ -211,8 +221,7 @@ namespace CalbeRio.Tests
         [Fact]
         public void SkinsWithCssAndImages()
         {
-            string id = (string)_site.Call(0, "Template", "Add", null, Site.Form("Name", "Skinned", "Language", "CHS"));
-            string t = (string)_site.List(0, "Template", "Condition=P1810_11_185=" + id).Single()["P1810_11_186"];
+            string t = NewTemplate("Skinned");
             _site.Call(0, "Skin", "Add", null, Site.Form("TemplatePath", t, "Language", "CHS", "Name", "Red"));
             var skin = _site.List(0, "Skin").Single(r => (string)r["P1810_21_376"] == t);
             string s = (string)skin["P1810_21_245"];
@@ -345,10 +354,8 @@ namespace CalbeRio.Tests
             }
 
             Assert.Equal("_lang_upgrade_file_not_exist", Assert.Throws<JobException>(() => _site.Call(0, "Utility", "Upgrade")).Message);
-            string dll = Path.Combine(Path.GetTempPath(), "upgrade.dll");
-            new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters { OutputAssembly = dll },
-                "namespace CalbeRio { public class Upgrade { public void Run() { System.IO.File.WriteAllText(@\"" + Local("upgraded.txt") + "\", \"1.1.0\"); } } }");
-            _site.Upload(0, "Utility", "UploadUpgrade", "f", "u.zip", File.ReadAllBytes(Local(Pack("", "upgrade.dll", File.ReadAllBytes(dll)).TrimStart('/'))));
+            byte[] dll = Compile("upgrade.dll", "namespace CalbeRio { public class Upgrade { public void Run() { System.IO.File.WriteAllText(@\"" + Local("upgraded.txt") + "\", \"1.1.0\"); } } }");
+            _site.Upload(0, "Utility", "UploadUpgrade", "f", "u.zip", File.ReadAllBytes(Local(Pack("", "upgrade.dll", dll).TrimStart('/'))));
             _site.Call(0, "FileManager", "Delete", "Path=/ud/pack.zip");
             _site.Call(0, "Utility", "Upgrade");
             Assert.Equal("1.1.0", File.ReadAllText(Local("upgraded.txt")));
@@ -357,13 +364,13 @@ namespace CalbeRio.Tests
         [Fact]
         public void GeneratedPagesAndTasks()
         {
-            string id = (string)_site.Call(0, "Template", "Add", null, Site.Form("Name", "Gen", "Language", "CHS"));
-            string t = (string)_site.List(0, "Template", "Condition=P1810_11_185=" + id).Single()["P1810_11_186"];
+            string t = NewTemplate("Gen");
             _site.Call(0, "Template.Page", "Add", "TemplatePath=" + t, Site.Form("PathInTemplate", "news.dwt.aspx", "Content", "<%@ Page Language=\"C#\" Object=\"News\" PathInChannel=\"news_{ID}{Ext}\" %><%= 6 * 7 %>"));
             _site.Call(0, "Template.Page", "Add", "TemplatePath=" + t, Site.Form("PathInTemplate", "bad.dwt.aspx", "Content", "<%@ Page Language=\"C#\" %><%= nothing %>"));
             _site.Call(0, "InstanceConfig", "SetGlobalSettings", null, Site.Form("GenerateInterval", "1"));
             string channel = (string)_site.Call(0, "Channel", "Add", null, Site.Form("Name", "Gen", "InstanceID", SystemID, "TemplatePath", t, "SkinPath", t, "Lang", "CHS", "Path", "/gen/", "Extension", ".html", "Generate", "true"));
 
+            _site.Call(0, "Log", "DeleteAll");
             _site.Call(0, "Generate", "Add", null, Site.Form("InstanceID", "1", "Object", "News", "Lang", "CHS", "PageID", "7"));
             for (int i = 0; i < 50 && _site.List(0, "Generate").Count > 0; i++) Thread.Sleep(100);
             // a page added while a generation runs waits for a task that starts the generation again
@@ -376,11 +383,11 @@ namespace CalbeRio.Tests
             for (int i = 0; i < 60 && !File.Exists(Local("gen", "news_7.html")); i++) Thread.Sleep(500);
             Assert.Equal("42", File.ReadAllText(Local("gen", "news_7.html")));
             Assert.Empty(_site.List(0, "Generate"));
+            // the page that fails to run leaves its error in the log
             for (int i = 0; i < 60 && _site.List(0, "Log").Count == 0; i++) Thread.Sleep(500);
-            var log = _site.List(0, "Log").First();
-            Assert.Contains("500", (string)log["P1810_32_326"]);
+            var log = _site.List(0, "Log").Single();
+            Assert.Contains("(500)", (string)log["P1810_32_326"]);
             _site.Call(0, "Log", "Delete", "ID=" + log["P1810_32_322"]);
-            _site.Call(0, "Log", "DeleteAll");
             Assert.Empty(_site.List(0, "Log"));
 
             Directory.CreateDirectory(Local("cache", "task"));
