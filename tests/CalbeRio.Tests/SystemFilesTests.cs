@@ -67,7 +67,8 @@ namespace CalbeRio.Tests
         private void Restarted()
         {
             Thread.Sleep(6000);
-            _site.Login();
+            try { _site.Login(); }
+            catch (Exception) { _site.Login(); }
         }
 
         [Fact]
