@@ -239,6 +239,7 @@ namespace CalbeRio.Tests
 
             string i = "SkinPath=" + s + "&FolderName=icons";
             _site.Call(0, "Skin.Image", "AddFolder", i);
+            // Upload takes its folder from the skin's folder, the other image jobs from the skin's image folder
             _site.Upload(0, "Skin.Image", "Upload", "f", "a.png", Png, "SkinPath=" + s + "&FolderName=image/icons");
             Assert.True(File.Exists(Local("template", s, "image", "icons", "a.png")));
             _site.Call(0, "Skin.Image", "DeleteFile", i + "&FileName=a.png");
