@@ -236,9 +236,15 @@ namespace CalbeRio.SystemModule.Bll
 
             //创建新模块
             xmlDoc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\" ?><configuration></configuration>");
+            // 新模块的编号：在已有模块的编号之后
             int number = 0;
-            foreach (char c in item["P1810_5_116"].ToString()) number += c;
-            xmlDoc.DocumentElement.SetAttribute("Number", number.ToString());
+            foreach (string f in Directory.GetFiles(Manager.MapPath(Manager.GetModulePath(null)), "module.config", SearchOption.AllDirectories))
+            {
+                XmlDocument other = new XmlDocument();
+                other.Load(f);
+                number = Math.Max(number, Convert.ToInt32(other.DocumentElement.GetAttribute("Number")));
+            }
+            xmlDoc.DocumentElement.SetAttribute("Number", (number + 1).ToString());
 
             node = xmlDoc.CreateElement("ID");
             xmlDoc.DocumentElement.AppendChild(node);
