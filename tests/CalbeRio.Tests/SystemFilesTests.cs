@@ -83,7 +83,7 @@ namespace CalbeRio.Tests
             _site.Call(0, "Module.Object", "Add", q, Site.Form("Name", "Tag", "Label", "标签", "TableName", "Tag"));
             var objects = _site.List(0, "Module.Object", "Condition=P1810_6_105=" + ns);
             int note = (int)objects.Single(r => (string)r["P1810_6_106"] == "Note")["P1810_6_103"], tag = (int)objects.Single(r => (string)r["P1810_6_106"] == "Tag")["P1810_6_103"];
-            int number = ns.Sum(c => (int)c);
+            int number = 2296; // after the highest shipped module number (Warehouse, 2295)
             Assert.Equal("O" + number + "_" + note, objects.Single(r => (string)r["P1810_6_106"] == "Note")["P1810_6_108"]);
             _site.Call(0, "Module.Object", "Modify", q + "&ID=" + tag, Site.Form("Label", "标签"));
             _site.Call(0, "Module.Object", "Move", q + "&From=" + tag + "&To=" + note);
