@@ -323,30 +323,41 @@ namespace CalbeRio.Tests
         }
 
         [Fact]
-        public void UpgradesFromTheUpgradeServerStandIn()
+        public void UpgradesAndVideoAddressesThroughTheProxyStandIn()
         {
-            // the upgrade server is reached through web.config's proxy setting: a stand-in proxy on this machine answers
+            // the upgrade server and the video-address service are reached through web.config's proxy setting:
+            // a stand-in proxy on this machine answers both
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            string config = File.ReadAllText(Local("web.config")), request = null;
+            string config = File.ReadAllText(Local("web.config"));
+            var requests = new System.Collections.Generic.List<string>();
             File.WriteAllText(Local("web.config"), config.Replace("</system.net>", "<defaultProxy><proxy proxyaddress=\"http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/\" bypassonlocal=\"true\" usesystemdefault=\"false\" /></defaultProxy></system.net>"));
             Restarted();
             var server = System.Threading.Tasks.Task.Run(() =>
             {
-                using (var client = listener.AcceptTcpClient())
-                using (var stream = client.GetStream())
-                {
-                    byte[] buffer = new byte[4096];
-                    request = Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
-                    byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\n\r\n<Upgrades><Upgrade From=\"\" To=\"1.1.0\" Url=\"u\" ReadMe=\"r\" Time=\"t\"/></Upgrades>");
-                    stream.Write(answer, 0, answer.Length);
-                }
+                for (int i = 0; i < 2; i++)
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        byte[] buffer = new byte[4096];
+                        string request = Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                        requests.Add(request);
+                        byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/html\r\n\r\n");
+                        byte[] body = request.Contains("upgrade.xml")
+                            ? Encoding.ASCII.GetBytes("<Upgrades><Upgrade From=\"\" To=\"1.1.0\" Url=\"u\" ReadMe=\"r\" Time=\"t\"/></Upgrades>")
+                            : Encoding.GetEncoding(936).GetBytes("下载地址：<a href=\"http://v.example.invalid/real.flv\">1</a>花费时间：1");
+                        stream.Write(head, 0, head.Length);
+                        stream.Write(body, 0, body.Length);
+                    }
             });
             try
             {
                 Assert.Contains("To:\"1.1.0\"", (string)_site.Call(0, "Utility", "CheckUpgrade"));
+                string player = (string)_site.Call(0, "Player", "Add", null, Site.Form("Name", "Video", "Type", "video", "Rule", @"\.flv$"));
+                Assert.Contains("\"url\":\"http://v.example.invalid/real.flv\"", (string)_site.Call(0, "Player", "Parse", "Url=http://v.example.invalid/watch/1&Type=video&FindSource=true"));
                 server.Wait();
-                Assert.StartsWith("GET http://www.update-server.example/external/upgrade.xml", request);
+                Assert.StartsWith("GET http://www.update-server.example/external/upgrade.xml", requests[0]);
+                Assert.StartsWith("GET http://www.flvcd.com/parse.php?kw=", requests[1]);
             }
             finally
             {
