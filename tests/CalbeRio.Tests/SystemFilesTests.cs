@@ -67,8 +67,11 @@ namespace CalbeRio.Tests
         private void Restarted()
         {
             Thread.Sleep(6000);
-            try { _site.Login(); }
-            catch (Exception) { _site.Login(); }
+            for (int i = 0; ; i++)
+            {
+                try { _site.Login(); return; }
+                catch (Exception) { if (i == 5) throw; Thread.Sleep(3000); }
+            }
         }
 
         [Fact]
