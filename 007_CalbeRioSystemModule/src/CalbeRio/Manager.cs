@@ -496,13 +496,13 @@ namespace CalbeRio
             item3["P1810_27_289"] = DateTime.Now;
             Add("Admin", item3, ab);
 
+            DataTable modules;
+            using (IModule module = (IModule)CreateObject("Module", 0, ab, false))
+            {
+                modules = module.List(-1, -1, (string)null, (string)null);
+            }
             foreach (XmlElement other in setup.SelectNodes("//Instance"))
             {
-                DataTable modules;
-                using (IModule module = (IModule)CreateObject("Module", 0, ab, false))
-                {
-                    modules = module.List(-1, -1, "P1810_5_116=" + other.GetAttribute("Module"), null);
-                }
                 Dictionary<string, object> item4 = new Dictionary<string, object>();
                 item4["P1810_3_57"] = modules.Select("P1810_5_116='" + other.GetAttribute("Module") + "'")[0]["P1810_5_110"];
                 item4["P1810_3_58"] = other.GetAttribute("Name");
